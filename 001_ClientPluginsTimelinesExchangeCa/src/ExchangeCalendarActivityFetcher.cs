@@ -1,0 +1,60 @@
+using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Timelines;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Finkit.ManicTime.Shared.Extensions;
+using Finkit.ManicTime.Client;
+using Finkit.ManicTime.Shared.Time;
+using Finkit.ManicTime.Common.Servers.Repositories;
+using Finkit.ManicTime.Shared.AppSettings;
+
+namespace ClientPlugins.Timelines.ExchangeCalendar
+{
+    public class ExchangeCalendarActivityFetcher : IActivityFetcher
+    {
+        private readonly Finkit.ManicTime.Plugins.ITimelineEntityFactory timelineEntityFactory;
+        private readonly Office365Credentials credentials;
+        private readonly Office365CalendarService office365CalenderService;
+        private readonly IPE iIpe;
+        private readonly GlobalAppSettings globalAppSettings;
+
+        public ExchangeCalendarActivityFetcher(
+            Finkit.ManicTime.Plugins.ITimelineEntityFactory timelineEntityFactory,
+            Office365Credentials credentials,
+            Office365CalendarService office365CalenderService,
+            IPE iIpe,
+            GlobalAppSettings globalAppSettings
+        )
+        {
+            this.timelineEntityFactory = timelineEntityFactory;
+            this.credentials = credentials;
+            this.office365CalenderService = office365CalenderService;
+            this.iIpe = iIpe;
+            this.globalAppSettings = globalAppSettings;
+        }
+
+        public IEnumerable<Activity> Enumerate(
+                Timeline timeline, 
+                int startDate, 
+                int endDate, 
+                string query,
+                bool matchAdditionalData)
+        {
+            var start = startDate.ToLocalDateTime(DayStartShift.Zero);
+            var end = endDate.ToLocalDateTime(TimeSpan.Zero);
+
+            var group = timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Groups.Group>(timeline);
+
+            var remote = office365CalenderService.GetRecentActivities(credentials, timeline, start, end);
+
+            var activity = timelineEntityFactory.Create<Activity>(timeline);
+
+            foreach (var r in remote.OrderBy(a => a.EndTime))
+            {
+                yield return r;
+            }
+        }
+    }
+}

@@ -1,0 +1,81 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Client.Timelines.Messaging;
+using System.Net.Http.Headers;
+using System.Net.Http;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Finkit.ManicTime.Shared.Json;
+using Office365Authentication = ClientPlugins.Timelines.ExchangeCalendar.O365.Office365Authentication;
+
+namespace ClientPlugins.Timelines.ExchangeCalendar
+{
+    public class Office365CalendarService
+    {
+        public Office365CalendarService(
+            Office365Credentials globCredentials,
+            Office365Authentication authentication,
+            TimelinesMessageClient timelinesMessageClient)
+        {
+            _credentials = globCredentials;
+            _office365Authentication = authentication;
+            _timelinesMessageClient = timelinesMessageClient;
+        }
+
+        private readonly Office365Authentication _office365Authentication;
+        private readonly Office365Credentials _credentials;
+        private readonly TimelinesMessageClient _timelinesMessageClient;
+        
+        public async Task<Office365CalendarItem[]> GetCalendarItems(DateTime from, DateTime to, ExchangeCalendarTimeline timeline = null)
+        {
+            if (_credentials.ValidUntil < DateTime.UtcNow.Add(TimeSpan.FromMinutes(-5)))
+            {
+                if (_credentials.SerializedTokenCache == null)
+                {
+                    await _office365Authentication.AuthenticateAsync().ConfigureAwait(false);
+                }
+                else
+                {
+                    await _office365Authentication.RefreshTokenSilentlyAsync(false).ConfigureAwait(false);
+                }
+
+
+                if (timeline != null)
+                {
+                    SaveCredentialsToTimeline(timeline);
+                }
+            }
+
+            using var client = new HttpClient();
+            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", _credentials.AccessToken);            
+            client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+            client.DefaultRequestHeaders.Add("Prefer",  "outlook.timezone=\"UTC\"");            
+            var response = await client.GetAsync($"https://graph.microsoft.com/v1.0/me/calendarview?startDateTime={from:u}&endDateTime={to:u}").ConfigureAwait(false);
+
+            var responseString = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+
+            if (!response.IsSuccessStatusCode)
+            {
+                throw new Exception($"Failed graph call: StatusCode('{response.StatusCode}'), ErrorMessage: {responseString}");
+            }
+
+            var value = JToken.Parse(responseString)["value"];
+
+            var calendarItems = JsonConvert.DeserializeObject<Office365CalendarItem[]>(value.ToString(), JsonSettings.Default);            
+            return calendarItems;
+        }
+
+        private void SaveCredentialsToTimeline(ExchangeCalendarTimeline timeline)
+        {
+            timeline.AccessToken = _credentials.AccessToken;
+            timeline.ValidUntilUtc = _credentials.ValidUntil.FormatIso8601();
+            timeline.SerializedTokenCache = _credentials.SerializedTokenCache.Select(b => (int)b).ToArray();
+            timeline.SerializedTokenCacheFormat = _credentials.SerializedTokenCacheFormat;
+            timeline.Timestamp = _timelinesMessageClient.SaveTimeline(timeline, CancellationToken.None).Result.Timestamp;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Windows.Controls;
+using Microsoft.Identity.Client;
+using System.Windows;
+using Oblatix.CyveTor.Client.Main.Views;
+namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
+{
+    public partial class AddExchangeCalendarSourceTimelineView : ViewControl
+    {
+        public AddExchangeCalendarSourceTimelineView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,84 @@
+using System.Collections.Concurrent;
+using ClientPlugins.Timelines.OutlookCalendar.Wizard;
+using Oblatix.ManicTime.Client;
+using Oblatix.ManicTime.Client.ActivityTimelines;
+using Oblatix.ManicTime.Client.Plugins;
+using Oblatix.ManicTime.Client.Views.DayView;
+using Oblatix.ManicTime.Common;
+using Oblatix.ManicTime.Common.Logging;
+using Oblatix.ManicTime.Plugins;
+using Oblatix.ManicTime.Plugins.Activities;
+using Oblatix.ManicTime.Plugins.Timelines;
+using Oblatix.ManicTime.Shared.Ioc;
+using Oblatix.ManicTime.Shared.ObjectBuilding;
+using Oblatix.ManicTime.Shared.Plugins;
+using Oblatix.ManicTime.Shared.Plugins.ServiceProviders.Manager;
+using Oblatix.ManicTime.Shared.Plugins.Spec;
+
+namespace ClientPlugins.Timelines.OutlookCalendar
+{
+    [Plugin]
+    public class OutlookCalendarLoaderPlugin
+    {
+        private readonly ITranslator _translate;
+
+        private const string
+            ManicTimePluginOutlookCalendarName = "ManicTime.Plugin.OutlookCalendar.Name";
+
+        public const string SourceTypeName = "ManicTime/OutlookCalendar";
+
+        public const string TimelineTypeName = "ManicTime/OutlookCalendar";
+
+        public OutlookCalendarLoaderPlugin(
+            IServiceLocator serviceLocator,
+            ITranslator translator,
+            ITimelineTypeRegistry timelineTypeRegistry,
+            ISourceTypeRegistry sourceTypeRegistry,
+            IObjectBuilder objectBuilder,
+            PluginContext pluginContext)
+        {
+            _translate = translator;
+
+            // Register timeline type
+            var timelineType = new TimelineType(pluginContext.Spec, "ManicTime/OutlookCalendar",
+                () => _translate.GetTranslation("ManicTime.Plugin.OutlookCalendar.Name")
+            ).WithAllowMultipleInstances(false);
+            timelineTypeRegistry.RegisterTimeline(timelineType);
+            timelineTypeRegistry.RegisterTimelineFactory(
+                "ManicTime/OutlookCalendar",
+                () => new OutlookCalendarTimeline(
+                    timelineType,
+                    "ManicTime/OutlookCalendar",
+                    null,
+                    timeline => timeline.TimelineType.GetDefaultDisplayName()));
+
+            // Register views loaders
+            var outlookCalendarDayViewLoader =
+                objectBuilder.Build<OutlookCalendarDayViewLoader>();
+
+            // Register activty fetcher
+            sourceTypeRegistry.RegisterActivityFetcher("ManicTime/OutlookCalendar",
+                objectBuilder.Build<OutlookCalendarActivityFetcher>());
+            sourceTypeRegistry.RegisterDayViewLoader("ManicTime/OutlookCalendar", outlookCalendarDayViewLoader);
+
+            sourceTypeRegistry.RegisterAddTimelineViewModelFactory(
+                "ManicTime/OutlookCalendar",
+                serviceLocator.GetInstance<ClientPlugins.Timelines.OutlookCalendar.Wizard.AddOutlookCalendarSourceTimelineViewModel>);
+
+            // Register source type
+            sourceTypeRegistry.RegisterSourceType(
+                new SourceType(
+                    "ManicTime/OutlookCalendar",
+                    () => _translate.GetTranslation("ManicTime.Plugin.OutlookCalendar.Name"),
+                    164
+                ).WithHelpTopic(WebTopics.HelpAddOutlookTimeline)
+                    .WithIcon32Path("pack://application:,,,/ClientPlugins.Timelines.OutlookCalendar;component/Images/Icon32.png")
+                    .WithGetDescription(() => _translate.GetTranslation("ManicTime.Plugin.OutlookCalendar.Description"))
+            );
+
+            timelineTypeRegistry.RegisterTimelineEntityFactory(
+                "ManicTime/OutlookCalendar",
+                () => new SingleGroupActivity());
+        }
+    }
+}
