@@ -18,14 +18,16 @@ namespace Plugins.AutoCAD
         
         private readonly Dictionary<string, DocumentInfo> _documentInfosCache = new Dictionary<string, DocumentInfo>();
 
+        protected override DocumentInfo GetDocumentInfo(ApplicationInfo application) => GetAcadDocumentName();
+
         private DocumentInfo GetAcadDocumentName()
         {
             dynamic app = null;
             try
             {
                 app = MarshalEx.GetActiveObject("AutoCAD.Application");
-                dynamic doc = ReflectionDynamicWrapperExtension.AsDynamic(app).ActiveDocument;
-                dynamic documentName = ReflectionDynamicWrapperExtension.AsDynamic(doc).Path;
+                dynamic doc = ReflectionDynamicWrapperExtension.GetReflectionDynamicWrapper(app).ActiveDocument;
+                dynamic documentName = ReflectionDynamicWrapperExtension.GetReflectionDynamicWrapper(doc).Path;
 
                 if (string.IsNullOrEmpty(documentName)) return null;
                 var info = new DocumentInfo

@@ -1,5 +1,5 @@
 using System;
-using Oblatix.ManicTime.Common.Win32.COM;
+using Finkit.ManicTime.Common.Win32.COM;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using ManicTime.Client.Tracker.Win.EventTracking.Publishers.ApplicationTracking.Handlers.DocumentTracking;
 
@@ -14,6 +14,8 @@ public class VisioRetriever : DocumentRetreiverBase
 
     protected override bool CheckForProcess(ApplicationInfo application) =>
         string.Equals(application.ProcessName, "VISIO", StringComparison.OrdinalIgnoreCase);
+
+    protected override DocumentInfo GetDocumentInfo(ApplicationInfo application) => GetDocumentInfo();
 
     private DocumentInfo GetDocumentInfo()
     {

@@ -1,0 +1,124 @@
+// Stand-in for the host's settings, its day start shift and its time and thread helpers.
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Finkit.ManicTime.Shared.AppSettings;
+
+namespace Finkit.ManicTime.Shared.AppSettings
+{
+    public interface IGlobalAppSettingsSnapshot
+    {
+        string DataDir();
+        T Get<T>(string key);
+    }
+
+    /// <summary>The host's settings: values by key, a data folder, and subscribers told of changes.</summary>
+    public class GlobalAppSettings
+    {
+        private readonly Dictionary<string, object> _values = new();
+        private event Action<IGlobalAppSettingsSnapshot> Changed;
+
+        public string DataDirectory { get; set; } = System.IO.Path.GetTempPath();
+
+        public IGlobalAppSettingsSnapshot GetSnapshot(object context = null, bool refresh = false) =>
+            new Snapshot(DataDirectory, new Dictionary<string, object>(_values));
+
+        public void Set(string key, object value)
+        {
+            _values[key] = value;
+            Changed?.Invoke(GetSnapshot());
+        }
+
+        public IDisposable SafeSubscribe<T>(Action<T> onChanged) where T : IGlobalAppSettingsSnapshot
+        {
+            Action<IGlobalAppSettingsSnapshot> handler = s => onChanged((T)s);
+            Changed += handler;
+            return new Subscription(() => Changed -= handler);
+        }
+
+        private record Snapshot(string DataDirectory, Dictionary<string, object> Values) : IGlobalAppSettingsSnapshot
+        {
+            public string DataDir() => DataDirectory;
+
+            public T Get<T>(string key) => Values.TryGetValue(key, out var value) && value is T typed ? typed : default;
+        }
+
+        private class Subscription : IDisposable
+        {
+            private readonly Action _dispose;
+            public Subscription(Action dispose) => _dispose = dispose;
+            public void Dispose() => _dispose();
+        }
+    }
+}
+
+namespace Finkit.ManicTime.Shared.DayStartShifting
+{
+    /// <summary>How long after midnight the user's day starts.</summary>
+    public readonly struct DayStartShift
+    {
+        public static readonly DayStartShift Zero = default;
+        private readonly TimeSpan _shift;
+
+        public DayStartShift(TimeSpan shift) => _shift = shift;
+
+        public static implicit operator DayStartShift(TimeSpan shift) => new(shift);
+        public static implicit operator TimeSpan(DayStartShift shift) => shift._shift;
+    }
+
+    public static class WindowsDayStartShiftHelper
+    {
+        public const string DayStartShiftKey = "DayStartShift";
+
+        public static DayStartShift GetDayStartShift(this IGlobalAppSettingsSnapshot snapshot) =>
+            snapshot.Get<TimeSpan?>(DayStartShiftKey) ?? TimeSpan.Zero;
+
+        /// <summary>The start of day number <paramref name="date"/> (days since 0001-01-01).</summary>
+        public static DateTime AsStartDateTime(this int date, DayStartShift dayStartShift) =>
+            new DateTime(date * TimeSpan.TicksPerDay, DateTimeKind.Local) + (TimeSpan)dayStartShift;
+    }
+}
+
+namespace Finkit.ManicTime.Shared.Time
+{
+    using Finkit.ManicTime.Shared.DayStartShifting;
+
+    public static class DateTimeHelper
+    {
+        public static int ToDate(this DateTime time, DayStartShift dayStartShift) =>
+            (int)((time - (TimeSpan)dayStartShift).Ticks / TimeSpan.TicksPerDay);
+
+        public static DateTime ToLocalDateTime(this int date, DayStartShift dayStartShift) => date.AsStartDateTime(dayStartShift);
+
+        /// <summary>The start of the shifted day that holds <paramref name="time"/>.</summary>
+        public static DateTime AsStartDate(this DateTime time, TimeSpan dayStartShift) => (time - dayStartShift).Date + dayStartShift;
+
+        /// <summary>A calendar date as it stands on the user's clock.</summary>
+        public static DateTime FromUnshiftedDateTime(DateTime time) => DateTime.SpecifyKind(time, DateTimeKind.Local);
+    }
+}
+
+namespace Finkit.ManicTime.Shared
+{
+    public static class ShiftedTimeExtensions
+    {
+        /// <summary>The time on a clock that starts the day at midnight.</summary>
+        public static DateTime GetShiftedTime(this DateTime time, TimeSpan dayStartShift) => time - dayStartShift;
+    }
+}
+
+namespace Finkit.ManicTime.Shared.Extensions
+{
+    public static class DateTimeExtensions
+    {
+        public static DateTime SubtractDays(this DateTime time, int days) => time.AddDays(-days);
+    }
+}
+
+namespace Finkit.ManicTime.Shared.Helpers
+{
+    public static class ThreadHelper
+    {
+        public static void QueueUserWorkItem(Action action) => ThreadPool.QueueUserWorkItem(_ => action());
+    }
+}
