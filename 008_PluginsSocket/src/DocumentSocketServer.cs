@@ -20,7 +20,6 @@ public partial class DocumentSocketServer
     {
         ["zen"] = "firefox",
         ["zen-bin"] = "firefox",
-        ["chrome"] = "firefox",
         ["waterfox"] = "firefox"
     };
     
@@ -44,6 +43,7 @@ public partial class DocumentSocketServer
         timer.Start();
 
         ClearOldEntries();
+        StartServer();
     }
 
     public static ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking.DocumentInfo GetDocument(string processName, int? processId)
