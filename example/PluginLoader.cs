@@ -49,7 +49,7 @@ namespace Example
             Builder.Add(new PluginContext
             {
                 AssemblyDir = Path.GetDirectoryName(assembly.Location),
-                ContentDir = Path.Combine(ContentRoot, partName),
+                ContentDir = Directory.CreateDirectory(Path.Combine(ContentRoot, partName)).FullName,
             });
             var results = new List<string>();
             foreach (var type in LoadableTypes(assembly).Where(t => t.GetCustomAttribute<PluginAttribute>() != null))

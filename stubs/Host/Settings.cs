@@ -117,6 +117,26 @@ namespace Finkit.ManicTime.Shared.Extensions
 
 namespace Finkit.ManicTime.Shared.Helpers
 {
+    public static class IOHelper
+    {
+        /// <summary>Runs the action, again after a short wait while it fails with an IOException.</summary>
+        public static void PerformIOActionWithRetry(Action action, int attempts = 5)
+        {
+            for (var attempt = 1; ; attempt++)
+            {
+                try
+                {
+                    action();
+                    return;
+                }
+                catch (System.IO.IOException) when (attempt < attempts)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+        }
+    }
+
     public static class ThreadHelper
     {
         public static void QueueUserWorkItem(Action action) => ThreadPool.QueueUserWorkItem(_ => action());

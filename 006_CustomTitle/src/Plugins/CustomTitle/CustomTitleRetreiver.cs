@@ -5,7 +5,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Finkit.ManicTime.Shared.Helpers;
 using Finkit.ManicTime.Shared.Logging;
-using ManicTime.Client.Tracker.EventTracking;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 
 namespace Plugins.CustomTitle
