@@ -65,33 +65,46 @@ namespace Example
                         .Select(p => p.GetApplicationStatus(process, 0)).FirstOrDefault(s => s != null);
                     return new[] { status?.ToString() ?? "no status" };
                 case "dayview":
-                    var loaded = new TaskCompletionSource<IEnumerable<Activity>>();
-                    var timeline = MakeTimeline(loader, words[1], words[4]);
-                    Find(loader.SourceTypes.DayViewLoaders, words[1]).BeginLoad(
-                        new Dictionary<Timeline, object> { [timeline] = null }, ParseTime(words[2]), ParseTime(words[3]),
-                        (results, error) =>
-                        {
-                            if (error != null)
-                                loaded.TrySetException(error);
-                            else
-                                loaded.TrySetResult(results[timeline].Activities);
-                        });
-                    return loaded.Task.Result.Select(Format).ToList();
+                    return DayView(loader, words[1], MakeTimeline(loader, words[1], words[4]), ParseTime(words[2]), ParseTime(words[3]))
+                        .Select(Format).ToList();
                 case "search":
-                    return Find(loader.SourceTypes.ActivityFetchers, words[1])
-                        .Enumerate(MakeTimeline(loader, words[1], words[4]), ParseTime(words[2]).ToDate(DayStartShift.Zero),
-                            ParseTime(words[3]).ToDate(DayStartShift.Zero), "", false)
+                    return Search(loader, words[1], MakeTimeline(loader, words[1], words[4]), ParseTime(words[2]), ParseTime(words[3]))
                         .Select(Format).ToList();
                 default:
                     return new[] { "unknown command: " + words[0] };
             }
         }
 
+        /// <summary>The activities that the day view loader registered for the type loads.</summary>
+        public static IEnumerable<Activity> DayView(PluginLoader loader, string type, Timeline timeline, DateTime from, DateTime to)
+        {
+            var loaded = new TaskCompletionSource<IEnumerable<Activity>>();
+            Find(loader.SourceTypes.DayViewLoaders, type).BeginLoad(
+                new Dictionary<Timeline, object> { [timeline] = null }, from, to,
+                (results, error) =>
+                {
+                    if (error != null)
+                        loaded.TrySetException(error);
+                    else
+                        loaded.TrySetResult(results[timeline].Activities);
+                });
+            return loaded.Task.Result;
+        }
+
+        /// <summary>The activities that the activity fetcher registered for the type finds, over whole days.</summary>
+        public static IEnumerable<Activity> Search(PluginLoader loader, string type, Timeline timeline, DateTime fromDate, DateTime toDate) =>
+            Find(loader.SourceTypes.ActivityFetchers, type)
+                .Enumerate(timeline, fromDate.ToDate(DayStartShift.Zero), toDate.ToDate(DayStartShift.Zero), "", false)
+                .ToList();
+
         /// <summary>A timeline from the registered factory, with the JSON file's properties set on it.</summary>
-        private static Timeline MakeTimeline(PluginLoader loader, string type, string jsonPath)
+        public static Timeline MakeTimeline(PluginLoader loader, string type, string jsonPath) =>
+            MakeTimeline(loader, type, JObject.Parse(File.ReadAllText(jsonPath)));
+
+        public static Timeline MakeTimeline(PluginLoader loader, string type, JObject properties)
         {
             var timeline = Find(loader.Timelines.TimelineFactories, type)();
-            foreach (var property in JObject.Parse(File.ReadAllText(jsonPath)).Properties())
+            foreach (var property in properties.Properties())
             {
                 var member = timeline.GetType().GetProperty(property.Name);
                 if (member?.CanWrite == true)

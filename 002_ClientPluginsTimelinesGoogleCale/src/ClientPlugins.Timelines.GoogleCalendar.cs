@@ -1,10 +1,10 @@
-using Oblatix.ManicTime.Client.Plugins;
-using Oblatix.ManicTime.Plugins;
-using Oblatix.ManicTime.Plugins.Timelines;
-using Oblatix.ManicTime.Shared.ObjectBuilding;
-using Oblatix.ManicTime.Shared.Plugins;
-using Oblatix.ManicTime.Shared.Plugins.ServiceProviders.Manager;
-using Oblatix.ManicTime.Shared.Ioc;
+using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.ObjectBuilding;
+using Finkit.ManicTime.Shared.Plugins;
+using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
+using Finkit.ManicTime.Shared.Ioc;
 using System;
 using Google.Apis.Calendar.v3;
 using Google.Apis.Calendar.v3.Data;
@@ -26,7 +26,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             IServiceLocator serviceLocator,
             ITranslator translator,
             ITimelineTypeRegistry timelineTypeRegistry,
-            Oblatix.ManicTime.Client.ActivityTimelines.ISourceTypeRegistry sourceTypeRegistry,
+            Finkit.ManicTime.Client.ActivityTimelines.ISourceTypeRegistry sourceTypeRegistry,
             IObjectBuilder objectBuilder,
             PluginContext pluginContext,
             IServiceRegistry serviceRegistry)
@@ -55,16 +55,16 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             // Activities loader used in day view
             dayViewLoader = objectBuilder.Build<GoogleCalendarDayViewLoader>();
 
-            timelineTypeRegistry.RegisterTimelineEntityFactory<Oblatix.ManicTime.Plugins.Activities.SingleGroupActivity>(
+            timelineTypeRegistry.RegisterTimelineEntityFactory<Finkit.ManicTime.Plugins.Activities.SingleGroupActivity>(
                 TimelineTypeName,
-                () => new Oblatix.ManicTime.Plugins.Activities.SingleGroupActivity());
+                () => new Finkit.ManicTime.Plugins.Activities.SingleGroupActivity());
 
             sourceTypeRegistry.RegisterSourceType(
                 new SourceType(
                         TimelineTypeName,
                         () => translator.GetTranslation("GoogleCalendar.SourceName"),
                         false)
-                    .WithHelpTopic(Oblatix.ManicTime.Common.WebTopics.HelpAddGoogleTimeline)
+                    .WithHelpTopic(Finkit.ManicTime.Common.WebTopics.HelpAddGoogleTimeline)
                     .WithIcon32Path("ClientPlugins/Timelines/GoogleCalendar/GoogleCalendarIcon32.png")
                     .WithGetDescription(() => translator.GetTranslation("GoogleCalendar.SourceDescription")));
 

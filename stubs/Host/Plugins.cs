@@ -17,6 +17,7 @@ namespace Finkit.ManicTime.Shared.Plugins
     {
         public string AssemblyDir { get; set; }
         public string ContentDir { get; set; }
+        public Spec.PluginSpec Spec { get; set; }
     }
 
     public interface IServiceRegistry

@@ -117,6 +117,20 @@ namespace Finkit.ManicTime.Shared.Extensions
 
 namespace Finkit.ManicTime.Shared.Helpers
 {
+    public static class ColorHelper
+    {
+        public static int RgbValuesToColor(byte red, byte green, byte blue) => red << 16 | green << 8 | blue;
+    }
+
+    public static class EnumerableHelper
+    {
+        public static void Each<T>(IEnumerable<T> items, Action<T> action)
+        {
+            foreach (var item in items)
+                action(item);
+        }
+    }
+
     public static class IOHelper
     {
         /// <summary>Runs the action, again after a short wait while it fails with an IOException.</summary>

@@ -208,7 +208,7 @@ namespace Finkit.ManicTime.Plugins.Timelines
         }
 
         public T Create<T>(Timeline timeline) where T : class =>
-            typeof(T) == typeof(Activity) ? (T)(object)ActivityFactories[timeline.TypeName]() : Activator.CreateInstance<T>();
+            typeof(T) == typeof(Activity) ? (T)(object)ActivityFactories[timeline.TimelineType.TypeName]() : Activator.CreateInstance<T>();
     }
 }
 

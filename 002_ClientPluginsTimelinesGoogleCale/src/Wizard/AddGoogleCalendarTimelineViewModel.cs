@@ -110,8 +110,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 {
                     return false;
                 }
-                timeline = (GoogleCalendarTimeline)timelineFactory.Create("GoogleCalendar", "");
-                timeline.SourceTypeName = "GoogleCalendar";
+                timeline = (GoogleCalendarTimeline)timelineFactory.Create(GoogleCalendarLoaderPlugin.TimelineTypeName, "");
+                timeline.SourceTypeName = GoogleCalendarLoaderPlugin.SourceTypeName;
                 timeline.SourceAddress = "";
                 timeline.TimelineKey = tempTimelineKey;
             }
