@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Finkit.ManicTime.Client.Views.DayView;
+using Finkit.ManicTime.Common.Win32.COM;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.DayStartShifting;
@@ -70,6 +71,9 @@ namespace Example
                 case "search":
                     return Search(loader, words[1], MakeTimeline(loader, words[1], words[4]), ParseTime(words[2]), ParseTime(words[3]))
                         .Select(Format).ToList();
+                case "outlook":
+                    MarshalEx.RegisterActiveObject("Outlook.Application", Outlook.Application.FromJson(words[1]));
+                    return new[] { "outlook runs with " + words[1] };
                 default:
                     return new[] { "unknown command: " + words[0] };
             }

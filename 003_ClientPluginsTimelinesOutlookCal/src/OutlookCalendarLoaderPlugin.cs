@@ -1,19 +1,17 @@
 using System.Collections.Concurrent;
 using ClientPlugins.Timelines.OutlookCalendar.Wizard;
-using Oblatix.ManicTime.Client;
-using Oblatix.ManicTime.Client.ActivityTimelines;
-using Oblatix.ManicTime.Client.Plugins;
-using Oblatix.ManicTime.Client.Views.DayView;
-using Oblatix.ManicTime.Common;
-using Oblatix.ManicTime.Common.Logging;
-using Oblatix.ManicTime.Plugins;
-using Oblatix.ManicTime.Plugins.Activities;
-using Oblatix.ManicTime.Plugins.Timelines;
-using Oblatix.ManicTime.Shared.Ioc;
-using Oblatix.ManicTime.Shared.ObjectBuilding;
-using Oblatix.ManicTime.Shared.Plugins;
-using Oblatix.ManicTime.Shared.Plugins.ServiceProviders.Manager;
-using Oblatix.ManicTime.Shared.Plugins.Spec;
+using Finkit.ManicTime.Client.ActivityTimelines;
+using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Client.Views.DayView;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.Ioc;
+using Finkit.ManicTime.Shared.ObjectBuilding;
+using Finkit.ManicTime.Shared.Plugins;
+using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
+using Finkit.ManicTime.Shared.Plugins.Spec;
 
 namespace ClientPlugins.Timelines.OutlookCalendar
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Oblatix.ManicTime.Plugins;
-using Oblatix.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Timelines;
 
 namespace ClientPlugins.Timelines.OutlookCalendar
 {

@@ -1,5 +1,5 @@
 using System.Windows.Controls;
-using Oblatix.ManicTime.Client.Main.Views;
+using Finkit.ManicTime.Client.Main.Views;
 
 namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 {
