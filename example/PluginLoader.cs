@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Finkit.ManicTime.Client.ActivityTimelines;
+using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
@@ -34,6 +35,7 @@ namespace Example
             Builder.Add<ISourceTypeRegistry>(SourceTypes);
             Builder.Add<ITranslator>(new KeyTranslator());
             Builder.Add(Settings);
+            Builder.Add<IPE>(new PlainPasswordProtection());
         }
 
         /// <summary>The part assemblies beside this program.</summary>

@@ -43,11 +43,17 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 bool matchAdditionalData)
         {
             var start = startDate.ToLocalDateTime(DayStartShift.Zero);
-            var end = endDate.ToLocalDateTime(TimeSpan.Zero);
+            var end = (endDate + 1).ToLocalDateTime(TimeSpan.Zero);
 
             var group = timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Groups.Group>(timeline);
 
-            var remote = office365CalenderService.GetRecentActivities(credentials, timeline, start, end);
+            var calendarTimeline = (ExchangeCalendarTimeline)timeline;
+            if (calendarTimeline.AccessToken != null)
+                credentials.SetGlobalCredentialsFromTimelineOptions(calendarTimeline);
+            var remote = ExchangeCalendarImporter.GetEvents(calendarTimeline,
+                () => timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Groups.Group>(timeline),
+                () => timelineEntityFactory.Create<Activity>(timeline), start, end,
+                office365CalenderService, iIpe.Decrypt, globalAppSettings.GetSnapshot().GetDayStartShift());
 
             var activity = timelineEntityFactory.Create<Activity>(timeline);
 

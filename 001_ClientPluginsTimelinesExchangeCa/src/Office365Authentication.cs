@@ -49,7 +49,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                     AuthenticationResult authResult = null;
                     authResult = await app.AcquireTokenSilent(new[] { "https://graph.microsoft.com/.default" }, accounts.FirstOrDefault()).ExecuteAsync();
                 
-                    globalCredentials.SetGlobalCredentials(authResult, serializedTokenCache, EmbeddedResource.OutlookClientTokenCacheFormat);
+                    globalCredentials.SetGlobalCredentials(authResult, serializedTokenCache, SerializedTokenCacheFormat);
                     app = null;
                 }
                 catch (MsalUiRequiredException)

@@ -10,7 +10,7 @@ using System.Net.Http;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Finkit.ManicTime.Shared.Json;
-using Office365Authentication = ClientPlugins.Timelines.ExchangeCalendar.O365.Office365Authentication;
+using Office365Authentication = ClientPlugins.Timelines.ExchangeCalendar.Office365Authentication;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {
@@ -54,7 +54,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", _credentials.AccessToken);            
             client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             client.DefaultRequestHeaders.Add("Prefer",  "outlook.timezone=\"UTC\"");            
-            var response = await client.GetAsync($"https://graph.microsoft.com/v1.0/me/calendarview?startDateTime={from:u}&endDateTime={to:u}").ConfigureAwait(false);
+            var response = await client.GetAsync($"{PluginResources.GetAppString("GraphUrl")}/me/calendarview?startDateTime={from:u}&endDateTime={to:u}").ConfigureAwait(false);
 
             var responseString = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 

@@ -43,13 +43,12 @@ namespace Finkit.ManicTime.Shared.ObjectBuilding
     }
 
     /// <summary>
-    /// Builds types through their widest public constructor; keeps the instances registered and
-    /// one instance of each type marked by RegisterInstance&lt;T&gt;(), built when first wanted.
+    /// Builds types through their widest public constructor and keeps one instance per type: the
+    /// one registered, else the one built when first wanted.
     /// </summary>
     public class ObjectBuilder : IObjectBuilder, IServiceLocator, Plugins.IServiceRegistry
     {
         private readonly Dictionary<Type, object> _instances = new();
-        private readonly HashSet<Type> _singleInstanceTypes = new();
         private readonly List<(Type Type, object Instance)> _registered = new();
 
         public ObjectBuilder()
@@ -67,12 +66,18 @@ namespace Finkit.ManicTime.Shared.ObjectBuilding
             _registered.Add((typeof(T), instance));
         }
 
-        public void RegisterInstance<T>() => _singleInstanceTypes.Add(typeof(T));
+        /// <summary>Marks T as a single instance; as every type built is kept, it is built when first wanted.</summary>
+        public void RegisterInstance<T>()
+        {
+        }
 
         /// <summary>What the plug-ins registered as T, in the order they registered it.</summary>
         public IEnumerable<T> GetAll<T>() => _registered.Where(r => r.Type == typeof(T)).Select(r => (T)r.Instance);
 
         public T Build<T>() => (T)Build(typeof(T));
+
+        private bool CanBuild(Type type) =>
+            _instances.ContainsKey(type) || (type.IsClass && !type.IsAbstract && type != typeof(string));
 
         public T GetInstance<T>() => Build<T>();
 
@@ -82,10 +87,11 @@ namespace Finkit.ManicTime.Shared.ObjectBuilding
                 return instance;
             if (type.IsInterface || type.IsAbstract)
                 throw new InvalidOperationException($"Nothing is registered as {type.FullName}");
-            var constructor = type.GetConstructors().OrderByDescending(c => c.GetParameters().Length).First();
+            var constructor = type.GetConstructors().OrderByDescending(c => c.GetParameters().Length)
+                .FirstOrDefault(c => c.GetParameters().All(p => CanBuild(p.ParameterType)))
+                ?? throw new InvalidOperationException($"No constructor of {type.FullName} can be built");
             instance = constructor.Invoke(constructor.GetParameters().Select(p => Build(p.ParameterType)).ToArray());
-            if (_singleInstanceTypes.Contains(type))
-                _instances[type] = instance;
+            _instances[type] = instance;
             return instance;
         }
     }

@@ -10,6 +10,7 @@ namespace Finkit.ManicTime.Shared.AppSettings
     {
         string DataDir();
         T Get<T>(string key);
+        Time.DayStartShift GetDayStartShift();
     }
 
     /// <summary>The host's settings: values by key, a data folder, and subscribers told of changes.</summary>
@@ -41,6 +42,8 @@ namespace Finkit.ManicTime.Shared.AppSettings
             public string DataDir() => DataDirectory;
 
             public T Get<T>(string key) => Values.TryGetValue(key, out var value) && value is T typed ? typed : default;
+
+            public Time.DayStartShift GetDayStartShift() => Get<TimeSpan?>("DayStartShift") ?? TimeSpan.Zero;
         }
 
         private class Subscription : IDisposable
@@ -54,6 +57,20 @@ namespace Finkit.ManicTime.Shared.AppSettings
 
 namespace Finkit.ManicTime.Shared.DayStartShifting
 {
+    using Finkit.ManicTime.Shared.Time;
+
+    public static class WindowsDayStartShiftHelper
+    {
+        /// <summary>The start of day number <paramref name="date"/> (days since 0001-01-01).</summary>
+        public static DateTime AsStartDateTime(this int date, DayStartShift dayStartShift) =>
+            new DateTime(date * TimeSpan.TicksPerDay, DateTimeKind.Local) + (TimeSpan)dayStartShift;
+    }
+}
+
+namespace Finkit.ManicTime.Shared.Time
+{
+    using Finkit.ManicTime.Shared.DayStartShifting;
+
     /// <summary>How long after midnight the user's day starts.</summary>
     public readonly struct DayStartShift
     {
@@ -65,23 +82,6 @@ namespace Finkit.ManicTime.Shared.DayStartShifting
         public static implicit operator DayStartShift(TimeSpan shift) => new(shift);
         public static implicit operator TimeSpan(DayStartShift shift) => shift._shift;
     }
-
-    public static class WindowsDayStartShiftHelper
-    {
-        public const string DayStartShiftKey = "DayStartShift";
-
-        public static DayStartShift GetDayStartShift(this IGlobalAppSettingsSnapshot snapshot) =>
-            snapshot.Get<TimeSpan?>(DayStartShiftKey) ?? TimeSpan.Zero;
-
-        /// <summary>The start of day number <paramref name="date"/> (days since 0001-01-01).</summary>
-        public static DateTime AsStartDateTime(this int date, DayStartShift dayStartShift) =>
-            new DateTime(date * TimeSpan.TicksPerDay, DateTimeKind.Local) + (TimeSpan)dayStartShift;
-    }
-}
-
-namespace Finkit.ManicTime.Shared.Time
-{
-    using Finkit.ManicTime.Shared.DayStartShifting;
 
     public static class DateTimeHelper
     {

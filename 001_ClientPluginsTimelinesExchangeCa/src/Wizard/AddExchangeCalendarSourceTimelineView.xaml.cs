@@ -1,7 +1,7 @@
 using System.Windows.Controls;
 using Microsoft.Identity.Client;
 using System.Windows;
-using Oblatix.CyveTor.Client.Main.Views;
+using Finkit.ManicTime.Client.Main.Views;
 namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 {
     public partial class AddExchangeCalendarSourceTimelineView : ViewControl

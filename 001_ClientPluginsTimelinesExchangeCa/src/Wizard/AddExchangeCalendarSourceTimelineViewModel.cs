@@ -1,21 +1,20 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Windows;
-using Oblatix.CyveTor.Client.Main.Views;
-using Oblatix.CyveTor.Client.Views;
-using Oblatix.CyveTor.Common;
-using Oblatix.CyveTor.Common.Core;
-using Oblatix.CyveTor.Common.Localization;
-using Oblatix.CyveTor.Common.Servers.Repositories;
-using Oblatix.CyveTor.Plugins;
-using Oblatix.CyveTor.Plugins.Activities;
-using Oblatix.CyveTor.Plugins.Groups;
-using Oblatix.CyveTor.Plugins.Timelines;
-using Oblatix.CyveTor.Shared;
-using Oblatix.CyveTor.Shared.AppSettings;
-using Oblatix.CyveTor.Shared.Logging;
-using Oblatix.CyveTor.Shared.Users;
-using Oblatix.CyveTor.Shared.Helpers;
+using Finkit.ManicTime.Client.Main.Views;
+using Finkit.ManicTime.Client.Views;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Common.Core;
+using Finkit.ManicTime.Common.Localization;
+using Finkit.ManicTime.Common.Servers.Repositories;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Groups;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.Logging;
+using Finkit.ManicTime.Shared.Helpers;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 {
