@@ -43,7 +43,7 @@ namespace Finkit.ManicTime.Shared.ObjectBuilding
     }
 
     /// <summary>
-    /// Builds types through their widest public constructor and keeps one instance per type: the
+    /// Builds types through the widest public constructor it can fill and keeps one instance per type: the
     /// one registered, else the one built when first wanted.
     /// </summary>
     public class ObjectBuilder : IObjectBuilder, IServiceLocator, Plugins.IServiceRegistry
