@@ -29,6 +29,7 @@ namespace CalendarServers
 
         public static HttpListener Start(string kind, string dataPath, int port)
         {
+            var data = JObject.Parse(File.ReadAllText(dataPath));
             var listener = new HttpListener();
             listener.Prefixes.Add($"http://127.0.0.1:{port}/");
             listener.Start();
@@ -39,7 +40,7 @@ namespace CalendarServers
                     var context = await listener.GetContextAsync();
                     try
                     {
-                        Answer(kind, JObject.Parse(File.ReadAllText(dataPath)), context);
+                        Answer(kind, data, context);
                     }
                     catch (Exception e)
                     {
