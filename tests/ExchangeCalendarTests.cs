@@ -7,7 +7,12 @@ using Xunit;
 
 namespace Tests
 {
+    /// <summary>Runs alone, as one of its tests changes the process's time zone.</summary>
+    [CollectionDefinition("TimeZone", DisableParallelization = true)]
+    public class TimeZoneCollection { }
+
     /// <summary>The Office 365 calendar plug-in against the Graph calendar view stand-in.</summary>
+    [Collection("TimeZone")]
     public class ExchangeCalendarTests : IDisposable
     {
         private const string Type = ExchangeCalendarLoaderPluginConstants.TimelineTypeName;
@@ -41,6 +46,19 @@ namespace Tests
         private string[] Search(DateTime from, DateTime to, Finkit.ManicTime.Plugins.Timelines.Timeline timeline = null) =>
             Program.Search(_host.Loader, Type, timeline ?? Timeline(), from, to).Select(Program.Format).OrderBy(l => l).ToArray();
 
+        private static T InZone<T>(string zone, Func<T> run)
+        {
+            var old = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
+            try { return run(); }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", old);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
         [Fact]
         public void DayViewAndSearchGiveTheCalendarsEvents()
         {
@@ -57,6 +75,13 @@ namespace Tests
                 "2026-12-14 13:00 | 2026-12-14 14:30 | Design review (at Room 4) [Blue & Work] | Unknown calendar item",
                 "2026-12-14 23:00 | 2026-12-15 00:00 | Late deploy | Unknown calendar item",
             }, Search(Day, Day));
+
+            // Away from UTC the calendar view is asked for the local day.
+            Assert.Equal(new[]
+            {
+                "2026-12-14 00:00 | 2026-12-15 00:00 | Office closed | Unknown calendar item | inactive",
+                "2026-12-14 14:00 | 2026-12-14 15:30 | Design review (at Room 4) [Blue & Work] | Unknown calendar item",
+            }, InZone("Europe/Berlin", () => Search(Day, Day)));
         }
 
         [Fact]

@@ -54,7 +54,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", _credentials.AccessToken);            
             client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             client.DefaultRequestHeaders.Add("Prefer",  "outlook.timezone=\"UTC\"");            
-            var response = await client.GetAsync($"{PluginResources.GetAppString("GraphUrl")}/me/calendarview?startDateTime={from:u}&endDateTime={to:u}").ConfigureAwait(false);
+            var response = await client.GetAsync($"{PluginResources.GetAppString("GraphUrl")}/me/calendarview?startDateTime={from.ToUniversalTime():u}&endDateTime={to.ToUniversalTime():u}").ConfigureAwait(false);
 
             var responseString = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 
