@@ -34,6 +34,8 @@ namespace Tests
         {
             using var socket = new ClientWebSocket();
             socket.ConnectAsync(new Uri($"ws://127.0.0.1:{Plugins.Socket.DocumentSocketServer.Port}/"), CancellationToken.None).Wait();
+            // On .NET Core the WebSocket library drops a connection whose first message comes while it opens.
+            Thread.Sleep(200);
             socket.SendAsync(Encoding.UTF8.GetBytes(json), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
             var watch = Stopwatch.StartNew();
             DocumentInfo document;

@@ -8,6 +8,8 @@ using System.Threading;
 var uri = new Uri(args.Length > 1 ? args[1] : "ws://127.0.0.1:51231/");
 using var socket = new ClientWebSocket();
 socket.ConnectAsync(uri, CancellationToken.None).Wait();
+// On .NET Core the plug-in's WebSocket library drops a connection whose first message comes while it opens.
+Thread.Sleep(200);
 socket.SendAsync(Encoding.UTF8.GetBytes(args[0]), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
 // A browser keeps its socket open; the plug-in drops a message that arrives as the socket closes.
 Thread.Sleep(500);
