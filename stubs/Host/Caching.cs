@@ -6,38 +6,20 @@ using System.Text.RegularExpressions;
 
 namespace Finkit.ManicTime.Shared
 {
-    /// <summary>
-    /// A cache that keeps at most <c>capacity</c> entries (all when null), dropping the least
-    /// recently used, and treats an entry older than the time span as absent.
-    /// </summary>
+    /// <summary>A cache that treats an entry older than the time span as absent.</summary>
     public class LruCache<TKey, TValue>
     {
-        private readonly int? _capacity;
         private readonly TimeSpan? _timeToLive;
-        private readonly LinkedList<(TKey Key, TValue Value, DateTime Added)> _order = new();
-        private readonly Dictionary<TKey, LinkedListNode<(TKey Key, TValue Value, DateTime Added)>> _entries = new();
+        private readonly Dictionary<TKey, (TValue Value, DateTime Added)> _entries = new();
 
-        public LruCache(int? capacity, TimeSpan? timeToLive)
-        {
-            _capacity = capacity;
-            _timeToLive = timeToLive;
-        }
+        public LruCache(int? capacity, TimeSpan? timeToLive) => _timeToLive = timeToLive;
 
         public TValue this[TKey key]
         {
             set
             {
                 lock (_entries)
-                {
-                    if (_entries.Remove(key, out var old))
-                        _order.Remove(old);
-                    _entries[key] = _order.AddFirst((key, value, DateTime.UtcNow));
-                    if (_entries.Count > _capacity)
-                    {
-                        _entries.Remove(_order.Last.Value.Key);
-                        _order.RemoveLast();
-                    }
-                }
+                    _entries[key] = (value, DateTime.UtcNow);
             }
         }
 
@@ -46,24 +28,15 @@ namespace Finkit.ManicTime.Shared
             if (key == null)
                 return default;
             lock (_entries)
-            {
-                if (!_entries.TryGetValue(key, out var node) || IsExpired(node.Value.Added))
-                    return default;
-                _order.Remove(node);
-                _order.AddFirst(node);
-                return node.Value.Value;
-            }
+                return _entries.TryGetValue(key, out var entry) && !IsExpired(entry.Added) ? entry.Value : default;
         }
 
         public void RemoveExpired()
         {
             lock (_entries)
             {
-                foreach (var node in _entries.Values.Where(n => IsExpired(n.Value.Added)).ToList())
-                {
-                    _entries.Remove(node.Value.Key);
-                    _order.Remove(node);
-                }
+                foreach (var key in _entries.Where(e => IsExpired(e.Value.Added)).Select(e => e.Key).ToList())
+                    _entries.Remove(key);
             }
         }
 

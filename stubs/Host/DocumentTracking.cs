@@ -53,32 +53,24 @@ namespace ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking
         WholeApplication,
     }
 
-    /// <summary>A document kept for a window, with how it was taken.</summary>
+    /// <summary>A document kept for a window until its handle changes.</summary>
     public class DocumentCache
     {
         private readonly ApplicationInfo _application;
-        private readonly DocumentCacheOption _cacheOption;
 
         public DocumentCache(ApplicationInfo application, DocumentInfo document, DocumentCacheOption cacheOption)
         {
             _application = application;
             Document = document;
-            _cacheOption = cacheOption;
         }
 
         public DocumentInfo Document { get; }
 
-        public bool IsUpToDate() => _cacheOption != DocumentCacheOption.Disable;
+        public bool IsUpToDate() => true;
 
-        /// <summary>Whether the kept document stands for <paramref name="application"/>.</summary>
+        /// <summary>Whether the kept document stands for <paramref name="application"/>: the same process's same window.</summary>
         public bool IsMatch(ApplicationInfo application) =>
-            application.ProcessName == _application.ProcessName && _cacheOption switch
-            {
-                DocumentCacheOption.CacheByWindowTitle => application.WindowTitle == _application.WindowTitle,
-                DocumentCacheOption.CacheUntilWindowHandleChanges or DocumentCacheOption.ByFileNameAndHandle =>
-                    application.WindowHandle == _application.WindowHandle,
-                _ => true,
-            };
+            application.ProcessName == _application.ProcessName && application.WindowHandle == _application.WindowHandle;
     }
 
     /// <summary>How the host caches a retriever's answers, and in which order it asks them.</summary>

@@ -1,7 +1,6 @@
 // Stand-in for the host's services that the calendar plug-ins call: password protection, the
 // timeline store's message client and the JSON settings.
 using System;
-using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Finkit.ManicTime.Plugins.Timelines;
@@ -28,17 +27,11 @@ namespace Finkit.ManicTime.Client.Timelines.Messaging
         public long Timestamp { get; set; }
     }
 
-    /// <summary>Saves timelines to the host's store, here a list.</summary>
+    /// <summary>Saves timelines to the host's store; here it only stamps them.</summary>
     public class TimelinesMessageClient
     {
-        public List<Timeline> Saved { get; } = new();
-
-        public Task<SavedTimeline> SaveTimeline(Timeline timeline, CancellationToken cancellationToken)
-        {
-            lock (Saved)
-                Saved.Add(timeline);
-            return Task.FromResult(new SavedTimeline { Timestamp = DateTime.UtcNow.Ticks });
-        }
+        public Task<SavedTimeline> SaveTimeline(Timeline timeline, CancellationToken cancellationToken) =>
+            Task.FromResult(new SavedTimeline { Timestamp = DateTime.UtcNow.Ticks });
     }
 }
 

@@ -13,44 +13,29 @@ namespace Finkit.ManicTime.Shared.AppSettings
         Time.DayStartShift GetDayStartShift();
     }
 
-    /// <summary>The host's settings: values by key, a data folder, and subscribers told of changes.</summary>
+    /// <summary>The host's settings: a data folder, and no values set, so nothing changes.</summary>
     public class GlobalAppSettings
     {
-        private readonly Dictionary<string, object> _values = new();
-        private event Action<IGlobalAppSettingsSnapshot> Changed;
-
         public string DataDirectory { get; set; } = System.IO.Path.GetTempPath();
 
-        public IGlobalAppSettingsSnapshot GetSnapshot(object context = null, bool refresh = false) =>
-            new Snapshot(DataDirectory, new Dictionary<string, object>(_values));
+        public IGlobalAppSettingsSnapshot GetSnapshot(object context = null, bool refresh = false) => new Snapshot(DataDirectory);
 
-        public void Set(string key, object value)
-        {
-            _values[key] = value;
-            Changed?.Invoke(GetSnapshot());
-        }
+        public IDisposable SafeSubscribe<T>(Action<T> onChanged) where T : IGlobalAppSettingsSnapshot => new Subscription();
 
-        public IDisposable SafeSubscribe<T>(Action<T> onChanged) where T : IGlobalAppSettingsSnapshot
-        {
-            Action<IGlobalAppSettingsSnapshot> handler = s => onChanged((T)s);
-            Changed += handler;
-            return new Subscription(() => Changed -= handler);
-        }
-
-        private record Snapshot(string DataDirectory, Dictionary<string, object> Values) : IGlobalAppSettingsSnapshot
+        private record Snapshot(string DataDirectory) : IGlobalAppSettingsSnapshot
         {
             public string DataDir() => DataDirectory;
 
-            public T Get<T>(string key) => Values.TryGetValue(key, out var value) && value is T typed ? typed : default;
+            public T Get<T>(string key) => default;
 
-            public Time.DayStartShift GetDayStartShift() => Get<TimeSpan?>("DayStartShift") ?? TimeSpan.Zero;
+            public Time.DayStartShift GetDayStartShift() => Time.DayStartShift.Zero;
         }
 
         private class Subscription : IDisposable
         {
-            private readonly Action _dispose;
-            public Subscription(Action dispose) => _dispose = dispose;
-            public void Dispose() => _dispose();
+            public void Dispose()
+            {
+            }
         }
     }
 }

@@ -12,7 +12,6 @@ namespace Finkit.ManicTime.Shared.Plugins.Spec
 {
     public class PluginSpec
     {
-        public string Name { get; set; }
     }
 }
 
@@ -57,7 +56,6 @@ namespace Finkit.ManicTime.Plugins.Folders
 {
     public class Folder
     {
-        public string DisplayName { get; set; }
     }
 }
 
@@ -72,39 +70,17 @@ namespace Finkit.ManicTime.Plugins
     {
         public SourceType(string name, Func<string> getDisplayName, int priority)
         {
-            Name = name;
-            GetDisplayName = getDisplayName;
-            Priority = priority;
         }
 
-        public SourceType(string name, Func<string> getDisplayName, bool isHidden) : this(name, getDisplayName, 0) =>
-            IsHidden = isHidden;
-
-        public string Name { get; }
-        public Func<string> GetDisplayName { get; }
-        public int Priority { get; }
-        public bool IsHidden { get; }
-        public string HelpTopic { get; private set; }
-        public string Icon32Path { get; private set; }
-        public Func<string> GetDescription { get; private set; }
-
-        public SourceType WithHelpTopic(string helpTopic)
+        public SourceType(string name, Func<string> getDisplayName, bool isHidden)
         {
-            HelpTopic = helpTopic;
-            return this;
         }
 
-        public SourceType WithIcon32Path(string icon32Path)
-        {
-            Icon32Path = icon32Path;
-            return this;
-        }
+        public SourceType WithHelpTopic(string helpTopic) => this;
 
-        public SourceType WithGetDescription(Func<string> getDescription)
-        {
-            GetDescription = getDescription;
-            return this;
-        }
+        public SourceType WithIcon32Path(string icon32Path) => this;
+
+        public SourceType WithGetDescription(Func<string> getDescription) => this;
     }
 }
 
@@ -116,22 +92,15 @@ namespace Finkit.ManicTime.Plugins.Timelines
 
         public TimelineType(PluginSpec spec, string typeName, Func<string> getDefaultDisplayName)
         {
-            Spec = spec;
             TypeName = typeName;
             _getDefaultDisplayName = getDefaultDisplayName;
         }
 
-        public PluginSpec Spec { get; }
         public string TypeName { get; }
-        public bool AllowMultipleInstances { get; private set; }
 
         public string GetDefaultDisplayName() => _getDefaultDisplayName();
 
-        public TimelineType WithAllowMultipleInstances(bool allowMultipleInstances)
-        {
-            AllowMultipleInstances = allowMultipleInstances;
-            return this;
-        }
+        public TimelineType WithAllowMultipleInstances(bool allowMultipleInstances) => this;
     }
 
     public class Timeline
@@ -141,14 +110,10 @@ namespace Finkit.ManicTime.Plugins.Timelines
         public Timeline(TimelineType timelineType, string typeName, string genericTypeName, Func<Timeline, string> getDefaultDisplayName)
         {
             TimelineType = timelineType;
-            TypeName = typeName;
-            GenericTypeName = genericTypeName;
             _getDefaultDisplayName = getDefaultDisplayName;
         }
 
         public TimelineType TimelineType { get; }
-        public string TypeName { get; }
-        public string GenericTypeName { get; }
         public string TimelineKey { get; set; }
         public string SourceTypeName { get; set; }
         public string SourceAddress { get; set; }
@@ -181,16 +146,17 @@ namespace Finkit.ManicTime.Plugins.Timelines
     }
 
     /// <summary>
-    /// Keeps the timeline types, timeline factories and activity factories that plug-ins register,
+    /// Keeps the timeline factories and activity factories that plug-ins register,
     /// and makes timelines and their entities from them.
     /// </summary>
     public class TimelineTypeRegistry : ITimelineTypeRegistry, ITimelineFactory, Plugins.ITimelineEntityFactory
     {
-        public Dictionary<string, TimelineType> TimelineTypes { get; } = new();
         public Dictionary<string, Func<Timeline>> TimelineFactories { get; } = new();
         public Dictionary<string, Func<Activity>> ActivityFactories { get; } = new();
 
-        public void RegisterTimeline(TimelineType timelineType) => TimelineTypes[timelineType.TypeName] = timelineType;
+        public void RegisterTimeline(TimelineType timelineType)
+        {
+        }
 
         public void RegisterTimelineFactory<T>(string typeName, Func<T> createTimeline) where T : Timeline =>
             TimelineFactories[typeName] = createTimeline;
@@ -219,13 +185,9 @@ namespace Finkit.ManicTime.Client.Views.DayView
         public DayViewLoadResult(IEnumerable<Activity> activities, Folder[] folders, object timestamp)
         {
             Activities = activities;
-            Folders = folders;
-            Timestamp = timestamp;
         }
 
         public IEnumerable<Activity> Activities { get; }
-        public Folder[] Folders { get; }
-        public object Timestamp { get; }
     }
 
     public interface IDayViewLoader
@@ -257,15 +219,16 @@ namespace Finkit.ManicTime.Client.ActivityTimelines
         void RegisterAddTimelineViewModelFactory(string sourceTypeName, Func<object> createViewModel);
     }
 
-    /// <summary>Keeps the source types and their loaders, fetchers and wizards.</summary>
+    /// <summary>Keeps the loaders, fetchers and wizards registered for the source types.</summary>
     public class SourceTypeRegistry : ISourceTypeRegistry
     {
-        public Dictionary<string, SourceType> SourceTypes { get; } = new();
         public Dictionary<string, IDayViewLoader> DayViewLoaders { get; } = new();
         public Dictionary<string, IActivityFetcher> ActivityFetchers { get; } = new();
         public Dictionary<string, Func<object>> AddTimelineViewModelFactories { get; } = new();
 
-        public void RegisterSourceType(SourceType sourceType) => SourceTypes[sourceType.Name] = sourceType;
+        public void RegisterSourceType(SourceType sourceType)
+        {
+        }
 
         public void RegisterDayViewLoader(string sourceTypeName, IDayViewLoader dayViewLoader) =>
             DayViewLoaders[sourceTypeName] = dayViewLoader;

@@ -49,9 +49,6 @@ namespace Finkit.ManicTime.Client.Main.Views
 
         public abstract bool IsLastPage { get; }
 
-        /// <summary>Raised when the page asks its window to close, with the button that closes it.</summary>
-        public event Action<MessageButtons> CloseRequested;
-
         public virtual void OnViewLoaded(bool isReloaded)
         {
         }
@@ -64,7 +61,9 @@ namespace Finkit.ManicTime.Client.Main.Views
         {
         }
 
-        protected void OnCloseRequested(MessageButtons button) => CloseRequested?.Invoke(button);
+        protected void OnCloseRequested(MessageButtons button)
+        {
+        }
 
         protected void OnPropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
@@ -74,7 +73,6 @@ namespace Finkit.ManicTime.Client.Views
 {
     public enum MessageButtons
     {
-        OK,
         Cancel,
     }
 

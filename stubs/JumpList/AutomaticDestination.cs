@@ -11,7 +11,6 @@ namespace JumpList.Automatic
     {
         public AutomaticDestination(byte[] rawBytes, string sourceFile)
         {
-            SourceFile = sourceFile;
             using var root = RootStorage.Open(new MemoryStream(rawBytes));
             using var reader = new BinaryReader(root.OpenStream("DestList"), Encoding.Unicode);
             var version = reader.ReadInt32();
@@ -30,8 +29,6 @@ namespace JumpList.Automatic
                 DestListEntries.Add(new DestListEntry { Path = path });
             }
         }
-
-        public string SourceFile { get; }
 
         public List<DestListEntry> DestListEntries { get; } = new();
     }

@@ -27,7 +27,6 @@ namespace Outlook
 
     public class NameSpace
     {
-        public const int CalendarFolder = 9;
         private readonly List<Folder> _calendars;
 
         public NameSpace(List<Folder> calendars)

@@ -54,10 +54,6 @@ namespace Exchange365WS
         [MessageBodyMember(Namespace = EwsNamespaces.Messages, Order = 0)]
         public FindItemType FindItem;
 
-        public FindItemRequest()
-        {
-        }
-
         public FindItemRequest(ExchangeImpersonationType exchangeImpersonation, SerializedSecurityContextType serializedSecurityContext,
             MailboxCultureType mailboxCulture, RequestServerVersion requestServerVersion, DateTimePrecisionType dateTimePrecision,
             TimeZoneContextType timeZoneContext, FindItemType findItem)
@@ -92,8 +88,6 @@ namespace Exchange365WS
     [XmlType(Namespace = EwsNamespaces.Types)]
     public class MailboxCultureType
     {
-        [XmlText]
-        public string Value { get; set; }
     }
 
     [XmlType(Namespace = EwsNamespaces.Types)]
@@ -110,7 +104,6 @@ namespace Exchange365WS
     public enum DateTimePrecisionType
     {
         Seconds,
-        Milliseconds,
     }
 
     [XmlType(Namespace = EwsNamespaces.Messages)]
@@ -134,8 +127,6 @@ namespace Exchange365WS
     public enum ItemQueryTraversalType
     {
         Shallow,
-        SoftDeleted,
-        Associated,
     }
 
     [XmlType(Namespace = EwsNamespaces.Types)]
@@ -147,8 +138,6 @@ namespace Exchange365WS
     [XmlType(Namespace = EwsNamespaces.Types)]
     public enum DefaultShapeNamesType
     {
-        IdOnly,
-        Default,
         AllProperties,
     }
 
@@ -258,9 +247,6 @@ namespace Exchange365WS
     {
         [XmlAttribute]
         public string Id { get; set; }
-
-        [XmlAttribute]
-        public string ChangeKey { get; set; }
     }
 
     [XmlType(Namespace = EwsNamespaces.Types)]
