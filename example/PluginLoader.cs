@@ -23,7 +23,6 @@ namespace Example
         public ObjectBuilder Builder { get; } = new();
         public TimelineTypeRegistry Timelines { get; } = new();
         public SourceTypeRegistry SourceTypes { get; } = new();
-        public GlobalAppSettings Settings { get; } = new();
         public string ContentRoot { get; }
 
         public PluginLoader(string contentRoot = null)
@@ -34,7 +33,7 @@ namespace Example
             Builder.Add<ITimelineEntityFactory>(Timelines);
             Builder.Add<ISourceTypeRegistry>(SourceTypes);
             Builder.Add<ITranslator>(new KeyTranslator());
-            Builder.Add(Settings);
+            Builder.Add(new GlobalAppSettings());
             Builder.Add<IPE>(new PlainPasswordProtection());
         }
 

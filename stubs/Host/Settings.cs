@@ -13,18 +13,16 @@ namespace Finkit.ManicTime.Shared.AppSettings
         Time.DayStartShift GetDayStartShift();
     }
 
-    /// <summary>The host's settings: a data folder, and no values set, so nothing changes.</summary>
+    /// <summary>The host's settings: the temp folder as data folder, and no values set, so nothing changes.</summary>
     public class GlobalAppSettings
     {
-        public string DataDirectory { get; set; } = System.IO.Path.GetTempPath();
-
-        public IGlobalAppSettingsSnapshot GetSnapshot(object context = null, bool refresh = false) => new Snapshot(DataDirectory);
+        public IGlobalAppSettingsSnapshot GetSnapshot(object context = null, bool refresh = false) => new Snapshot();
 
         public IDisposable SafeSubscribe<T>(Action<T> onChanged) where T : IGlobalAppSettingsSnapshot => new Subscription();
 
-        private record Snapshot(string DataDirectory) : IGlobalAppSettingsSnapshot
+        private class Snapshot : IGlobalAppSettingsSnapshot
         {
-            public string DataDir() => DataDirectory;
+            public string DataDir() => System.IO.Path.GetTempPath();
 
             public T Get<T>(string key) => default;
 
