@@ -52,13 +52,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                     {
                         var group = timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Groups.Group>(timeline);
 
-                        var calendarTimeline = (ExchangeCalendarTimeline)timeline;
-                        if (calendarTimeline.AccessToken != null)
-                            credentials.SetGlobalCredentialsFromTimelineOptions(calendarTimeline);
-                        var remote = ExchangeCalendarImporter.GetEvents(calendarTimeline,
-                            () => timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Groups.Group>(timeline),
-                            () => timelineEntityFactory.Create<Activity>(timeline), fromDate, toDate,
-                            office365CalenderService, iIpe.Decrypt, globalAppSettings.GetSnapshot().GetDayStartShift());
+                        var remote = office365CalenderService.GetRecentActivities(credentials, timeline, fromDate, toDate);
 
                         var activity = timelineEntityFactory.Create<Activity>(timeline);
 

@@ -2,7 +2,12 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Common.Servers.Repositories;
+using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Helpers;
 using Finkit.ManicTime.Client.Timelines.Messaging;
 using System.Net.Http.Headers;
@@ -19,16 +24,37 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         public Office365CalendarService(
             Office365Credentials globCredentials,
             Office365Authentication authentication,
-            TimelinesMessageClient timelinesMessageClient)
+            TimelinesMessageClient timelinesMessageClient,
+            ITimelineEntityFactory timelineEntityFactory,
+            IPE iIpe,
+            GlobalAppSettings globalAppSettings)
         {
             _credentials = globCredentials;
             _office365Authentication = authentication;
             _timelinesMessageClient = timelinesMessageClient;
+            _timelineEntityFactory = timelineEntityFactory;
+            _iIpe = iIpe;
+            _globalAppSettings = globalAppSettings;
         }
 
         private readonly Office365Authentication _office365Authentication;
         private readonly Office365Credentials _credentials;
         private readonly TimelinesMessageClient _timelinesMessageClient;
+        private readonly ITimelineEntityFactory _timelineEntityFactory;
+        private readonly IPE _iIpe;
+        private readonly GlobalAppSettings _globalAppSettings;
+
+        /// <summary>The timeline's events between from and to as activities, with the credentials that the timeline keeps.</summary>
+        public Activity[] GetRecentActivities(Office365Credentials credentials, Timeline timeline, DateTime from, DateTime to)
+        {
+            var calendarTimeline = (ExchangeCalendarTimeline)timeline;
+            if (calendarTimeline.AccessToken != null)
+                credentials.SetGlobalCredentialsFromTimelineOptions(calendarTimeline);
+            return ExchangeCalendarImporter.GetEvents(calendarTimeline,
+                () => _timelineEntityFactory.Create<Group>(timeline),
+                () => _timelineEntityFactory.Create<Activity>(timeline), from, to,
+                this, _iIpe.Decrypt, _globalAppSettings.GetSnapshot().GetDayStartShift());
+        }
         
         public async Task<Office365CalendarItem[]> GetCalendarItems(DateTime from, DateTime to, ExchangeCalendarTimeline timeline = null)
         {
