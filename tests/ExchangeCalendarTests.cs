@@ -19,7 +19,7 @@ namespace Tests
         private static readonly DateTime Day = new(2026, 12, 14);
 
         private static readonly JObject Data = JObject.Parse("""
-            { "token": "graph-token", "events": [
+            { "token": "graph-token", "pageSize": 2, "events": [
               { "id": "e1", "subject": "Design review", "location": { "displayName": "Room 4" }, "categories": ["Blue", "Work"], "isAllDay": false,
                 "start": { "dateTime": "2026-12-14T13:00:00.0000000" }, "end": { "dateTime": "2026-12-14T14:30:00.0000000" } },
               { "id": "e2", "subject": "Office closed", "location": { "displayName": "" }, "categories": [], "isAllDay": true,
@@ -37,10 +37,10 @@ namespace Tests
         public void Dispose() => _host.Dispose();
 
         /// <summary>A timeline as the wizard saves it after a sign-in.</summary>
-        private Finkit.ManicTime.Plugins.Timelines.Timeline Timeline(string token = "graph-token") =>
+        private Finkit.ManicTime.Plugins.Timelines.Timeline Timeline(string token = "graph-token", string validUntilUtc = "2100-01-01T00:00:00Z") =>
             Program.MakeTimeline(_host.Loader, Type, JObject.FromObject(new
             {
-                AccessToken = token, ValidUntilUtc = "2100-01-01T00:00:00Z", SerializedTokenCache = new int[0], SerializedTokenCacheFormat = "MsalV3",
+                AccessToken = token, ValidUntilUtc = validUntilUtc, SerializedTokenCache = new int[0], SerializedTokenCacheFormat = "MsalV3",
             }));
 
         private string[] Search(DateTime from, DateTime to, Finkit.ManicTime.Plugins.Timelines.Timeline timeline = null) =>
@@ -59,6 +59,7 @@ namespace Tests
             }
         }
 
+        /// <summary>The stand-in gives two events a page, so these read past the first page.</summary>
         [Fact]
         public void DayViewAndSearchGiveTheCalendarsEvents()
         {
@@ -109,6 +110,15 @@ namespace Tests
         {
             var error = Assert.ThrowsAny<Exception>(() => Search(Day, Day, Timeline("expired-token")));
             Assert.Contains("StatusCode('Unauthorized')", error.InnerException?.Message ?? error.Message);
+        }
+
+        [Fact]
+        public void TokenThatRunsOutWithinFiveMinutesIsRenewedFirst()
+        {
+            // Sign-in isn't rebuilt here, so the renewal stops at MSAL's browser sign-in.
+            var soon = Timeline(validUntilUtc: DateTime.UtcNow.AddMinutes(2).ToString("u"));
+            var error = Assert.ThrowsAny<Exception>(() => Search(Day, Day, soon));
+            Assert.IsType<Microsoft.Identity.Client.MsalClientException>(error.InnerException ?? error);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -58,7 +59,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         
         public async Task<Office365CalendarItem[]> GetCalendarItems(DateTime from, DateTime to, ExchangeCalendarTimeline timeline = null)
         {
-            if (_credentials.ValidUntil < DateTime.UtcNow.Add(TimeSpan.FromMinutes(-5)))
+            if (_credentials.ValidUntil < DateTime.UtcNow.Add(TimeSpan.FromMinutes(5)))
             {
                 if (_credentials.SerializedTokenCache == null)
                 {
@@ -80,19 +81,27 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", _credentials.AccessToken);            
             client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             client.DefaultRequestHeaders.Add("Prefer",  "outlook.timezone=\"UTC\"");            
-            var response = await client.GetAsync($"{PluginResources.GetAppString("GraphUrl")}/me/calendarview?startDateTime={from.ToUniversalTime():u}&endDateTime={to.ToUniversalTime():u}").ConfigureAwait(false);
-
-            var responseString = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-
-            if (!response.IsSuccessStatusCode)
+            var url = $"{PluginResources.GetAppString("GraphUrl")}/me/calendarview?startDateTime={from.ToUniversalTime():u}&endDateTime={to.ToUniversalTime():u}";
+            var calendarItems = new List<Office365CalendarItem>();
+            while (url != null)
             {
-                throw new Exception($"Failed graph call: StatusCode('{response.StatusCode}'), ErrorMessage: {responseString}");
+                var response = await client.GetAsync(url).ConfigureAwait(false);
+
+                var responseString = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+
+                if (!response.IsSuccessStatusCode)
+                {
+                    throw new Exception($"Failed graph call: StatusCode('{response.StatusCode}'), ErrorMessage: {responseString}");
+                }
+
+                var page = JToken.Parse(responseString);
+                var value = page["value"];
+
+                calendarItems.AddRange(JsonConvert.DeserializeObject<Office365CalendarItem[]>(value.ToString(), JsonSettings.Default));
+                // Graph gives a long result in pages; the next one is at the page's nextLink.
+                url = page.Value<string>("@odata.nextLink");
             }
-
-            var value = JToken.Parse(responseString)["value"];
-
-            var calendarItems = JsonConvert.DeserializeObject<Office365CalendarItem[]>(value.ToString(), JsonSettings.Default);            
-            return calendarItems;
+            return calendarItems.ToArray();
         }
 
         private void SaveCredentialsToTimeline(ExchangeCalendarTimeline timeline)

@@ -1,6 +1,7 @@
 // Stand-ins for two calendar servers, on 127.0.0.1, with their data from a JSON file:
 // - graph: Microsoft Graph's calendar view, GET .../me/calendarview?startDateTime=&endDateTime=,
-//   data {"token": "...", "events": [Graph events]};
+//   data {"token": "...", "pageSize": N, "events": [Graph events]}, in pages of pageSize events
+//   (else 10), each page but the last with the next one's @odata.nextLink;
 // - google: the Google Calendar API, GET .../users/me/calendarList and
 //   GET .../calendars/{id}/events?timeMin=&timeMax=, data {"token": "...", "calendars":
 //   [calendar list entries, each with its "events"]}.
@@ -58,10 +59,15 @@ namespace CalendarServers
             if (request.Headers["Authorization"] != "Bearer " + data.Value<string>("token"))
                 Reply(context.Response, 401, new JObject { ["error"] = new JObject { ["code"] = 401, ["message"] = "Invalid token" } });
             else if (kind == "graph" && path.EndsWith("/me/calendarview", StringComparison.OrdinalIgnoreCase))
-                Reply(context.Response, 200, new JObject
-                {
-                    ["value"] = Overlapping((JArray)data["events"], request.QueryString["startDateTime"], request.QueryString["endDateTime"]),
-                });
+            {
+                var events = Overlapping((JArray)data["events"], request.QueryString["startDateTime"], request.QueryString["endDateTime"]);
+                var skip = int.Parse(request.QueryString["$skip"] ?? "0");
+                var pageSize = data.Value<int?>("pageSize") ?? 10;
+                var page = new JObject { ["value"] = new JArray(events.Skip(skip).Take(pageSize)) };
+                if (skip + pageSize < events.Count)
+                    page["@odata.nextLink"] = request.Url.AbsoluteUri.Split("&$skip=")[0] + "&$skip=" + (skip + pageSize);
+                Reply(context.Response, 200, page);
+            }
             else if (kind == "google" && path.EndsWith("/users/me/calendarList"))
                 Reply(context.Response, 200, new JObject
                 {

@@ -38,7 +38,17 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
                 MaxEntriesReturnedSpecified = true
             };
 
-            return FindCalendarItemType(client, calendarViewType);
+            try
+            {
+                var calendarItems = FindCalendarItemType(client, calendarViewType);
+                client.Close();
+                return calendarItems;
+            }
+            catch
+            {
+                client.Abort();
+                throw;
+            }
         }
 
         private static IEnumerable<CalendarItemType> FindCalendarItemType(ExchangeServicePortTypeClient client, CalendarViewType calendarView)
