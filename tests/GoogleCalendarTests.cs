@@ -1,7 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
 using ClientPlugins.Timelines.GoogleCalendar;
+using ClientPlugins.Timelines.GoogleCalendar.Wizard;
+using Finkit.ManicTime.Client.Views;
 using Example;
 using Finkit.ManicTime.Plugins.Activities;
 using Newtonsoft.Json.Linq;
@@ -82,6 +86,20 @@ namespace Tests
             lines = Lines(Program.DayView(_host.Loader, Type, Timeline("work"), new DateTime(2026, 12, 14), new DateTime(2026, 12, 16)));
             Assert.Contains("2026-12-14 00:00 | 2026-12-16 00:00 | Conference | Work | inactive", lines);
             Assert.DoesNotContain(lines, l => l.Contains("Holiday"));
+        }
+
+        [Fact]
+        public async Task WizardShowsTheErrorWhenTheEditedTimelinesCalendarsCantBeRead()
+        {
+            Environment.SetEnvironmentVariable("GoogleCalendarUrl", "http://127.0.0.1:1/calendar/v3/");
+            var wizard = (AddGoogleCalendarTimelineViewModel)_host.Loader.SourceTypes.AddTimelineViewModelFactories[Type]();
+            wizard.State = new TimelineEditorWizardState { EditedTimeline = Timeline("work") };
+            var shown = new TaskCompletionSource<Exception>();
+            wizard.PropertyChanged += (_, e) => { if (e.PropertyName == "Error") shown.TrySetResult(wizard.Error); };
+
+            wizard.OnViewLoaded(false);
+            Assert.IsType<HttpRequestException>(await shown.Task.WaitAsync(TimeSpan.FromSeconds(30)));
+            Assert.False(wizard.ConnectionSuccessful);
         }
     }
 }

@@ -47,7 +47,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 Title = string.IsNullOrEmpty(State.EditedTimeline.DisplayName)
                     ? Translation.Current["Google Calendar"]
                     : State.EditedTimeline.DisplayName;
-                await RetrieveCalendarList();
+                try
+                {
+                    await RetrieveCalendarList();
+                }
+                catch (Exception ex)
+                {
+                    Error = ex;
+                }
             }
             AuthorizeCommand.CanExecute = isNewTimeline;
         }
@@ -56,6 +63,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
         {
             try
             {
+                Error = null;
                 IsRefreshing = true;
                 ShowCancelButton = true;
                 cancellationTokenSource = new CancellationTokenSource();
@@ -122,7 +130,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             timeline.DisplayName = !string.IsNullOrEmpty(Title) ? Title : Translation.Current["Google Calendar"];
             timeline.UpdateInterval = TimeSpan.FromMinutes(0.0);
 
-            var calendars = CalendarList.Where(i => i.IsChecked).ToArray();
+            var calendars = (CalendarList ?? new GoogleCalendarListItem[0]).Where(i => i.IsChecked).ToArray();
 
             if (!calendars.Any())
             {
