@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Example;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using OpenMcdf;
@@ -71,8 +72,8 @@ namespace Tests
         [Fact]
         public void ReplacementRulesGiveTheirReplacementOrFallThrough()
         {
-            Rules("tool\t^Project (\\w+)$\t\t\t\tP-$1\n" +
-                  "tool\t^Sheet (\\w+)$\t^Sheet (\\w+)$\t\tsheet $1.xls\tS-$1\n" +
+            Rules("tool\t^Project (\\w+)$\t\tP-$1\n" +
+                  "tool\t^Sheet (\\w+)$\t^Sheet (\\w+)$\tS-$1\tsheet $1.xls\n" +
                   "tool\t^(.+)$\n");
 
             Assert.Equal(("P-alpha", "P-alpha"), Document("tool", "Project alpha"));
@@ -95,6 +96,23 @@ namespace Tests
                 Thread.Sleep(50);
             Assert.Equal(("x", "x"), Document("app", "x"));
             Assert.Equal(("y", "y"), Document("common", "y"));
+        }
+
+        [Fact]
+        public void WatcherStopsWhileItsHandlerWaitsForTheStoppersLock()
+        {
+            // As the retriever's Dispose stops the watcher inside the lock that its change handler takes.
+            var watcher = new CustomTitleFileWatcher(Path.Combine(_local, "CustomTitleRules.txt"));
+            var retrieverLock = new object();
+            var handling = new ManualResetEventSlim();
+            watcher.Changed += (_, _) => { handling.Set(); lock (retrieverLock) { } };
+            watcher.Start();
+            lock (retrieverLock)
+            {
+                Rules("app\t^(.+)$\n");
+                Assert.True(handling.Wait(5000));
+                Assert.True(Task.Run(watcher.Stop).Wait(5000));
+            }
         }
 
         [Fact]

@@ -127,10 +127,11 @@ public class CustomTitleFileWatcher
             {
                 return;
             }
-            if (string.Compare(e.FullPath, _path, StringComparison.OrdinalIgnoreCase) == 0)
-            {
-                OnChanged();
-            }
+        }
+        // Raised outside the lock, as a handler may wait for a lock whose holder is stopping this watcher.
+        if (string.Compare(e.FullPath, _path, StringComparison.OrdinalIgnoreCase) == 0)
+        {
+            OnChanged();
         }
     }
     /// <summary>

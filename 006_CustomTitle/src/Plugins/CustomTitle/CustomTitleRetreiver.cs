@@ -239,7 +239,7 @@ namespace Plugins.CustomTitle
               ProcessName = values[0].Trim(),
               TitlePattern = values[1].Trim(),
               DocumentPattern = GetRuleField(values, 2),
-              TitleReplacement = GetRuleField(values, 5),
+              TitleReplacement = GetRuleField(values, 3),
               DocumentReplacement = GetRuleField(values, 4),
             };
           }).ToArray();
