@@ -40,7 +40,7 @@ internal sealed class StringLookup
 
         private StringTable()
         {
-            Stream stream = ah.hm(Assembly.GetExecutingAssembly().GetManifestResourceStream(decoder(0)));
+            Stream stream = StringTableDecoder.Decode(Assembly.GetExecutingAssembly().GetManifestResourceStream(decoder(0)));
             strings = new Dictionary<int, string>();
             BinaryReader binaryReader = new BinaryReader(stream);
             long length = stream.Length;

@@ -26,7 +26,7 @@ internal class ResourceLoader
 
     public static Array Deserialize(byte[] data)
     {
-        using (Stream stream = v.dg(new MemoryStream(data)))
+        using (Stream stream = ResourceDecoder.Decode(new MemoryStream(data)))
         {
             return ResourceData.ReadArray(stream);
         }
@@ -57,7 +57,7 @@ internal class ResourceLoader
 
         private ResourceData()
         {
-            Stream s = v.dg(Assembly.GetExecutingAssembly().GetManifestResourceStream(nameProvider()));
+            Stream s = ResourceDecoder.Decode(Assembly.GetExecutingAssembly().GetManifestResourceStream(nameProvider()));
             Load(s);
         }
 

@@ -4,7 +4,7 @@ using System.IO;
 /// The decoder of the hidden resource that ResourceLoader reads: it decodes nothing and hands the
 /// stream on as it is.
 /// </summary>
-internal static class v
+internal static class ResourceDecoder
 {
-    internal static Stream dg(Stream stream) => stream;
+    internal static Stream Decode(Stream stream) => stream;
 }

@@ -4,7 +4,7 @@ using System.IO;
 /// The decoder of the hidden string table that StringLookup reads: it decodes nothing and hands
 /// the stream on as it is.
 /// </summary>
-internal static class ah
+internal static class StringTableDecoder
 {
-    internal static Stream hm(Stream stream) => stream;
+    internal static Stream Decode(Stream stream) => stream;
 }
