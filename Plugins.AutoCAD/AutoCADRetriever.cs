@@ -30,14 +30,12 @@ namespace Plugins.AutoCAD
                 dynamic documentName = ReflectionDynamicWrapperExtension.GetReflectionDynamicWrapper(doc).Path;
 
                 if (string.IsNullOrEmpty(documentName)) return null;
-                var info = new DocumentInfo
+                return new DocumentInfo
                 {
                     DocumentGroupName = Path.GetFileName(documentName),
                     DocumentName = documentName,
                     DocumentType = "Document"
                 };
-                return info;
-
             }
             finally
             {
