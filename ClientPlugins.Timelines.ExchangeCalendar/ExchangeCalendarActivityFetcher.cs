@@ -17,21 +17,21 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         private readonly Finkit.ManicTime.Plugins.ITimelineEntityFactory timelineEntityFactory;
         private readonly Office365Credentials credentials;
         private readonly Office365CalendarService office365CalenderService;
-        private readonly IPE iIpe;
+        private readonly IPE passwordProtection;
         private readonly GlobalAppSettings globalAppSettings;
 
         public ExchangeCalendarActivityFetcher(
             Finkit.ManicTime.Plugins.ITimelineEntityFactory timelineEntityFactory,
             Office365Credentials credentials,
             Office365CalendarService office365CalenderService,
-            IPE iIpe,
+            IPE passwordProtection,
             GlobalAppSettings globalAppSettings
         )
         {
             this.timelineEntityFactory = timelineEntityFactory;
             this.credentials = credentials;
             this.office365CalenderService = office365CalenderService;
-            this.iIpe = iIpe;
+            this.passwordProtection = passwordProtection;
             this.globalAppSettings = globalAppSettings;
         }
 
@@ -45,11 +45,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             var start = startDate.ToLocalDateTime(DayStartShift.Zero);
             var end = (endDate + 1).ToLocalDateTime(TimeSpan.Zero);
 
-            var group = timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Groups.Group>(timeline);
-
             var remote = office365CalenderService.GetRecentActivities(credentials, timeline, start, end);
-
-            var activity = timelineEntityFactory.Create<Activity>(timeline);
 
             foreach (var r in remote.OrderBy(a => a.EndTime))
             {

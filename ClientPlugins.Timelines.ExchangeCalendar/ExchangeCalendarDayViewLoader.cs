@@ -18,21 +18,21 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         private readonly Finkit.ManicTime.Plugins.ITimelineEntityFactory timelineEntityFactory;
         private readonly Office365Credentials credentials;
         private readonly Office365CalendarService office365CalenderService;
-        private readonly IPE iIpe;
+        private readonly IPE passwordProtection;
         private readonly GlobalAppSettings globalAppSettings;
 
         public ExchangeCalendarDayViewLoader(
             Finkit.ManicTime.Plugins.ITimelineEntityFactory timelineEntityFactory,
             Office365Credentials credentials,
             Office365CalendarService office365CalenderService,
-            IPE iIpe,
+            IPE passwordProtection,
             GlobalAppSettings globalAppSettings
         )
         {
             this.timelineEntityFactory = timelineEntityFactory;
             this.credentials = credentials;
             this.office365CalenderService = office365CalenderService;
-            this.iIpe = iIpe;
+            this.passwordProtection = passwordProtection;
             this.globalAppSettings = globalAppSettings;
 
         }
@@ -50,11 +50,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 {
                     foreach (var timeline in timelines)
                     {
-                        var group = timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Groups.Group>(timeline);
-
                         var remote = office365CalenderService.GetRecentActivities(credentials, timeline, fromDate, toDate);
-
-                        var activity = timelineEntityFactory.Create<Activity>(timeline);
 
                         var activities = remote.ToArray();
                         results[timeline] = new DayViewLoadResult(activities, new Folder[0], null);

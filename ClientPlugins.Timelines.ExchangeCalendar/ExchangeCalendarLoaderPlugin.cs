@@ -23,19 +23,19 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             var timelineType = new TimelineType(
                     pluginContext.Spec,
                     ExchangeCalendarLoaderPluginConstants.TimelineTypeName,
-                    () => this.translator.GetTranslation("ManicTime.Plugin.ExchangeCalendar.Name"))
+                    () => this.translator.GetTranslation(NameTranslationKey))
                 .WithAllowMultipleInstances(true);
             timelineTypeRegistry
                 .RegisterTimelineFactory<ExchangeCalendarTimeline>(
-                    "ManicTime/ExchangeCalendar",
-                    () => new ExchangeCalendarTimeline(timelineType, typeName: "ManicTime/ExchangeCalendar", genericTypeName: NameTranslationKey, getDefaultDisplayName: t => t.TimelineType.GetDefaultDisplayName()));
-            var activityFetcher = objectBuilder.Build<ExchangeCalendarDayViewLoader>();
+                    ExchangeCalendarLoaderPluginConstants.TimelineTypeName,
+                    () => new ExchangeCalendarTimeline(timelineType, typeName: ExchangeCalendarLoaderPluginConstants.TimelineTypeName, genericTypeName: NameTranslationKey, getDefaultDisplayName: t => t.TimelineType.GetDefaultDisplayName()));
+            var dayViewLoader = objectBuilder.Build<ExchangeCalendarDayViewLoader>();
             serviceRegistry.RegisterInstance<Office365Credentials>();
             serviceRegistry.RegisterInstance<Office365Authentication>();
             serviceRegistry.RegisterInstance<Office365CalendarService>();
             timelineTypeRegistry.RegisterTimeline(timelineType);
-            timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>("ManicTime/ExchangeCalendar", () => new SingleGroupActivity());
-            sourceTypeRegistry.RegisterDayViewLoader(ExchangeCalendarLoaderPluginConstants.SourceTypeName, activityFetcher);
+            timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, () => new SingleGroupActivity());
+            sourceTypeRegistry.RegisterDayViewLoader(ExchangeCalendarLoaderPluginConstants.SourceTypeName, dayViewLoader);
             sourceTypeRegistry.RegisterSourceType(new SourceType(
                     ExchangeCalendarLoaderPluginConstants.SourceTypeName,
                     () => this.translator.GetTranslation("TimelinePlugins.TimeCamp.SourceTypeGeneralName"),

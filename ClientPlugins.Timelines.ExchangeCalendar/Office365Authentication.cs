@@ -46,11 +46,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                     var accounts = await app.GetAccountsAsync().ConfigureAwait(false);
                     app.UserTokenCache.SetAfterAccess(NotifyAfterAccess);
                     
-                    AuthenticationResult authResult = null;
-                    authResult = await app.AcquireTokenSilent(new[] { "https://graph.microsoft.com/.default" }, accounts.FirstOrDefault()).ExecuteAsync();
+                    var authResult = await app.AcquireTokenSilent(new[] { "https://graph.microsoft.com/.default" }, accounts.FirstOrDefault()).ExecuteAsync();
                 
                     globalCredentials.SetGlobalCredentials(authResult, serializedTokenCache, SerializedTokenCacheFormat);
-                    app = null;
                 }
                 catch (MsalUiRequiredException)
                 {

@@ -16,7 +16,6 @@ using System.Net.Http;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Finkit.ManicTime.Shared.Json;
-using Office365Authentication = ClientPlugins.Timelines.ExchangeCalendar.Office365Authentication;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {
@@ -27,14 +26,14 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             Office365Authentication authentication,
             TimelinesMessageClient timelinesMessageClient,
             ITimelineEntityFactory timelineEntityFactory,
-            IPE iIpe,
+            IPE passwordProtection,
             GlobalAppSettings globalAppSettings)
         {
             _credentials = globCredentials;
             _office365Authentication = authentication;
             _timelinesMessageClient = timelinesMessageClient;
             _timelineEntityFactory = timelineEntityFactory;
-            _iIpe = iIpe;
+            _passwordProtection = passwordProtection;
             _globalAppSettings = globalAppSettings;
         }
 
@@ -42,7 +41,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         private readonly Office365Credentials _credentials;
         private readonly TimelinesMessageClient _timelinesMessageClient;
         private readonly ITimelineEntityFactory _timelineEntityFactory;
-        private readonly IPE _iIpe;
+        private readonly IPE _passwordProtection;
         private readonly GlobalAppSettings _globalAppSettings;
 
         /// <summary>The timeline's events between from and to as activities, with the credentials that the timeline keeps.</summary>
@@ -54,7 +53,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             return ExchangeCalendarImporter.GetEvents(calendarTimeline,
                 () => _timelineEntityFactory.Create<Group>(timeline),
                 () => _timelineEntityFactory.Create<Activity>(timeline), from, to,
-                this, _iIpe.Decrypt, _globalAppSettings.GetSnapshot().GetDayStartShift());
+                this, _passwordProtection.Decrypt, _globalAppSettings.GetSnapshot().GetDayStartShift());
         }
         
         public async Task<Office365CalendarItem[]> GetCalendarItems(DateTime from, DateTime to, ExchangeCalendarTimeline timeline = null)

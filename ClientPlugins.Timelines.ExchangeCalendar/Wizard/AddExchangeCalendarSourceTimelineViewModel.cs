@@ -25,7 +25,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 		private readonly Office365Authentication _authentication;
 		private readonly Office365Credentials _credentials;
 		private readonly Office365CalendarService _office365CalenderService;
-		private readonly IPE _ipe;
+		private readonly IPE _passwordProtection;
 		private readonly GlobalAppSettings _globalAppSettings;
 		private bool _isViewLoaded;
 		private string _updateInterval;
@@ -34,14 +34,14 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 		private bool _isAuthSuccess;
 		private Exception _error;
 
-		public AddExchangeCalendarSourceTimelineViewModel(ITimelineFactory timelineFactory, ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365Authentication authentication, Office365CalendarService office365CalenderService, IPE iIpe, GlobalAppSettings globalAppSettings)
+		public AddExchangeCalendarSourceTimelineViewModel(ITimelineFactory timelineFactory, ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365Authentication authentication, Office365CalendarService office365CalenderService, IPE passwordProtection, GlobalAppSettings globalAppSettings)
 		{
 			_timelineFactory = timelineFactory;
 			_timelineEntityFactory = timelineEntityFactory;
 			_credentials = credentials;
 			_authentication = authentication;
 			_office365CalenderService = office365CalenderService;
-			_ipe = iIpe;
+			_passwordProtection = passwordProtection;
 			_globalAppSettings = globalAppSettings;
 
 			Name = Translation.Current["7x]QZj"];
