@@ -42,23 +42,23 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                     group.DisplayKey = group.DisplayName;
 
                     return calendar.CalendarEvents
-                        .Where(isItem => !isItem.IsAllDay ||
-                            (DateTimeHelper.FromUnshiftedDateTime(isItem.StartTime) <= from.AsStartDate((TimeSpan)dayStartShift) &&
-                             DateTimeHelper.FromUnshiftedDateTime(isItem.EndTime) >= to.AsStartDate((TimeSpan)dayStartShift)))
+                        .Where(calendarEvent => !calendarEvent.IsAllDay ||
+                            (DateTimeHelper.FromUnshiftedDateTime(calendarEvent.StartTime) <= from.AsStartDate((TimeSpan)dayStartShift) &&
+                             DateTimeHelper.FromUnshiftedDateTime(calendarEvent.EndTime) >= to.AsStartDate((TimeSpan)dayStartShift)))
                         .Select(
-                            isItem =>
+                            calendarEvent =>
                             {
                                 var activity = createActivity();
 
-                                activity.SourceId = isItem.Id;
-                                activity.DisplayName = isItem.Summary +
-                                    (string.IsNullOrEmpty(isItem.Location) ? "" : $" ({isItem.Location})");
+                                activity.SourceId = calendarEvent.Id;
+                                activity.DisplayName = calendarEvent.Summary +
+                                    (string.IsNullOrEmpty(calendarEvent.Location) ? "" : $" ({calendarEvent.Location})");
                                 activity.Group = group;
-                                activity.AdditionalData = isItem.Description;
-                                if (!isItem.IsAllDay)
+                                activity.AdditionalData = calendarEvent.Description;
+                                if (!calendarEvent.IsAllDay)
                                 {
-                                    activity.StartTime = from > isItem.StartTime ? from : isItem.StartTime;
-                                    activity.EndTime = to < isItem.EndTime ? to : isItem.EndTime;
+                                    activity.StartTime = from > calendarEvent.StartTime ? from : calendarEvent.StartTime;
+                                    activity.EndTime = to < calendarEvent.EndTime ? to : calendarEvent.EndTime;
                                 }
                                 else
                                 {

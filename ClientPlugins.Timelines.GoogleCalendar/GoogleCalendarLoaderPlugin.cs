@@ -31,9 +31,6 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             PluginContext pluginContext,
             IServiceRegistry serviceRegistry)
         {
-            GoogleCalendarService service = null;
-            GoogleCalendarDayViewLoader dayViewLoader = null;
-
             // Register GoogleCalendarImporter as a singleton
             serviceRegistry.RegisterInstance<GoogleCalendarImporter>();
 
@@ -43,7 +40,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                     () => translator.GetTranslation(_pluginNameResourceKey))
                 .WithAllowMultipleInstances(true);
 
-            service = new GoogleCalendarService(pluginContext.ContentDir);
+            var service = new GoogleCalendarService(pluginContext.ContentDir);
 
             timelineTypeRegistry.RegisterTimelineFactory<GoogleCalendarTimeline>(
                 TimelineTypeName,
@@ -53,7 +50,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             serviceRegistry.RegisterInstance<GoogleCalendarService>(service);
 
             // Activities loader used in day view
-            dayViewLoader = objectBuilder.Build<GoogleCalendarDayViewLoader>();
+            var dayViewLoader = objectBuilder.Build<GoogleCalendarDayViewLoader>();
 
             timelineTypeRegistry.RegisterTimelineEntityFactory<Finkit.ManicTime.Plugins.Activities.SingleGroupActivity>(
                 TimelineTypeName,

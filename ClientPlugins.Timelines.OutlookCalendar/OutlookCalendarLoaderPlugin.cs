@@ -38,15 +38,15 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             _translate = translator;
 
             // Register timeline type
-            var timelineType = new TimelineType(pluginContext.Spec, "ManicTime/OutlookCalendar",
-                () => _translate.GetTranslation("ManicTime.Plugin.OutlookCalendar.Name")
+            var timelineType = new TimelineType(pluginContext.Spec, TimelineTypeName,
+                () => _translate.GetTranslation(ManicTimePluginOutlookCalendarName)
             ).WithAllowMultipleInstances(false);
             timelineTypeRegistry.RegisterTimeline(timelineType);
             timelineTypeRegistry.RegisterTimelineFactory(
-                "ManicTime/OutlookCalendar",
+                TimelineTypeName,
                 () => new OutlookCalendarTimeline(
                     timelineType,
-                    "ManicTime/OutlookCalendar",
+                    TimelineTypeName,
                     null,
                     timeline => timeline.TimelineType.GetDefaultDisplayName()));
 
@@ -55,19 +55,19 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 objectBuilder.Build<OutlookCalendarDayViewLoader>();
 
             // Register activty fetcher
-            sourceTypeRegistry.RegisterActivityFetcher("ManicTime/OutlookCalendar",
+            sourceTypeRegistry.RegisterActivityFetcher(SourceTypeName,
                 objectBuilder.Build<OutlookCalendarActivityFetcher>());
-            sourceTypeRegistry.RegisterDayViewLoader("ManicTime/OutlookCalendar", outlookCalendarDayViewLoader);
+            sourceTypeRegistry.RegisterDayViewLoader(SourceTypeName, outlookCalendarDayViewLoader);
 
             sourceTypeRegistry.RegisterAddTimelineViewModelFactory(
-                "ManicTime/OutlookCalendar",
-                serviceLocator.GetInstance<ClientPlugins.Timelines.OutlookCalendar.Wizard.AddOutlookCalendarSourceTimelineViewModel>);
+                SourceTypeName,
+                serviceLocator.GetInstance<AddOutlookCalendarSourceTimelineViewModel>);
 
             // Register source type
             sourceTypeRegistry.RegisterSourceType(
                 new SourceType(
-                    "ManicTime/OutlookCalendar",
-                    () => _translate.GetTranslation("ManicTime.Plugin.OutlookCalendar.Name"),
+                    SourceTypeName,
+                    () => _translate.GetTranslation(ManicTimePluginOutlookCalendarName),
                     164
                 ).WithHelpTopic(WebTopics.HelpAddOutlookTimeline)
                     .WithIcon32Path("pack://application:,,,/ClientPlugins.Timelines.OutlookCalendar;component/Images/Icon32.png")
@@ -75,7 +75,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             );
 
             timelineTypeRegistry.RegisterTimelineEntityFactory(
-                "ManicTime/OutlookCalendar",
+                TimelineTypeName,
                 () => new SingleGroupActivity());
         }
     }
