@@ -5,7 +5,7 @@ using Finkit.ManicTime.Shared.Logging;
 
 namespace Plugins.CustomTitle;
 /// <summary>
-/// Quasi-watcher around Custom-titles automatic destination ols. iD file
+/// Quasi-watcher around the custom-title rules file
 /// </summary>
 public class CustomTitleFileWatcher
 {
@@ -16,7 +16,7 @@ public class CustomTitleFileWatcher
     private readonly string _path;
     private readonly string _fileName;
     private readonly string _directoryPath;
-    private readonly string _directoryName;
+    private readonly string _parentDirectoryPath;
     /// <summary>
     /// Initializes a new instance of the <see cref="CustomTitleFileWatcher"/> class.
     /// </summary>
@@ -26,7 +26,7 @@ public class CustomTitleFileWatcher
         _path = path;
         _fileName = Path.GetFileName(path);
         _directoryPath = Path.GetDirectoryName(path);
-        _directoryName = Path.GetDirectoryName(_directoryPath);
+        _parentDirectoryPath = Path.GetDirectoryName(_directoryPath);
     }
 
     /// <summary>
@@ -39,7 +39,7 @@ public class CustomTitleFileWatcher
             try
             {
                 Stop();
-                _fileWatcher = new FileSystemWatcher(_directoryName, _fileName);
+                _fileWatcher = new FileSystemWatcher(_parentDirectoryPath, _fileName);
                 _fileWatcher.Created += OnChanged;
                 _fileWatcher.Changed += OnChanged;
                 _fileWatcher.Renamed += OnChanged;
@@ -47,7 +47,7 @@ public class CustomTitleFileWatcher
                 _fileWatcher.IncludeSubdirectories = true;
                 _fileWatcher.EnableRaisingEvents = true;
 
-                _directoryWatcher = new FileSystemWatcher(_directoryName);
+                _directoryWatcher = new FileSystemWatcher(_parentDirectoryPath);
                 _directoryWatcher.Renamed += OnChanged;
                 _directoryWatcher.IncludeSubdirectories = true;
                 _directoryWatcher.EnableRaisingEvents = true;

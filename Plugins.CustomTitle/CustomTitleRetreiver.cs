@@ -124,18 +124,17 @@ namespace Plugins.CustomTitle
                 var (path, completed) = _jumpListRecentFileRetriever.GetRecentFilePathDocument(group,
                   application.ProcessId!.Value);
 
-                var documentInfo1 = new DocumentInfo
+                result = new DocumentInfo
                 {
                   DocumentGroupName = group,
                   DocumentName = path ?? name,
                   DocumentType = "file"
                 };
-                result = documentInfo1;
 
                 if (completed)
                 {
                   if (path != null || _recentFileCache.CheckJumpListFileRetryExceeded(true))
-                    _recentFileCache.Cache(application, documentInfo1);
+                    _recentFileCache.Cache(application, result);
                 }
               }
               else
@@ -157,13 +156,11 @@ namespace Plugins.CustomTitle
     private bool ProcessTitleReplacement(string title, string pattern, string format, out string? result)
     {
       int count = 0;
-      var str = Regex.Replace(title, pattern, m => new Func<Match, string>(delegate(Match match)
-      {          
+      result = Regex.Replace(title, pattern, match =>
+      {
         count++;
         return match.Result(format);
-      })(m));
-
-      result = str;
+      });
       return count > 0;
     }
 

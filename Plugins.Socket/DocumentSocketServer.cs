@@ -36,7 +36,7 @@ public partial class DocumentSocketServer
         var timer = new Timer
         {
             AutoReset = true,
-            Interval = 5 * 60 * 1000,
+            Interval = CleanupIntervalMilliseconds,
         };
         
         timer.Elapsed += ClearOldEntries;
