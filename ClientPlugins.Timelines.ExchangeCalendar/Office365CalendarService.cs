@@ -16,6 +16,7 @@ using System.Net.Http;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Finkit.ManicTime.Shared.Json;
+using Office365Authentication = ClientPlugins.Timelines.ExchangeCalendar.Office365Authentication;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {
