@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading;
 using Finkit.ManicTime.Shared.Logging;
 
 namespace Plugins.CustomTitle;
@@ -10,7 +9,6 @@ namespace Plugins.CustomTitle;
 public class CustomTitleFileWatcher
 {
     private readonly object _syncRoot = new();
-    private EventHandler _changed = delegate { };
     private FileSystemWatcher _fileWatcher;
     private FileSystemWatcher _directoryWatcher;
     private readonly string _path;
@@ -89,31 +87,7 @@ public class CustomTitleFileWatcher
     /// <summary>
     /// Occurs when changed.
     /// </summary>
-    public event EventHandler Changed
-    {
-        add
-        {
-            EventHandler prev;
-            EventHandler current = _changed;
-            do
-            {
-                prev = current;
-                EventHandler next = (EventHandler)Delegate.Combine(prev, value);
-                current = Interlocked.CompareExchange(ref _changed, next, prev);
-            } while (prev != current);
-        }
-        remove
-        {
-            EventHandler prev;
-            EventHandler current = _changed;
-            do
-            {
-                prev = current;
-                EventHandler next = (EventHandler)Delegate.Remove(prev, value);
-                current = Interlocked.CompareExchange(ref _changed, next, prev);
-            } while (prev != current);
-        }
-    }
+    public event EventHandler Changed = delegate { };
     /// <summary>
     /// Raises the change notification when the monitored file itself changed while watching.
     /// </summary>
@@ -155,5 +129,5 @@ public class CustomTitleFileWatcher
         }
     }
 
-    private void OnChanged() => _changed(this, EventArgs.Empty);
+    private void OnChanged() => Changed(this, EventArgs.Empty);
 }
