@@ -16,21 +16,21 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
     {
         private readonly Finkit.ManicTime.Plugins.ITimelineEntityFactory timelineEntityFactory;
         private readonly Office365Credentials credentials;
-        private readonly Office365CalendarService office365CalenderService;
+        private readonly Office365CalendarService office365CalendarService;
         private readonly IPE passwordProtection;
         private readonly GlobalAppSettings globalAppSettings;
 
         public ExchangeCalendarActivityFetcher(
             Finkit.ManicTime.Plugins.ITimelineEntityFactory timelineEntityFactory,
             Office365Credentials credentials,
-            Office365CalendarService office365CalenderService,
+            Office365CalendarService office365CalendarService,
             IPE passwordProtection,
             GlobalAppSettings globalAppSettings
         )
         {
             this.timelineEntityFactory = timelineEntityFactory;
             this.credentials = credentials;
-            this.office365CalenderService = office365CalenderService;
+            this.office365CalendarService = office365CalendarService;
             this.passwordProtection = passwordProtection;
             this.globalAppSettings = globalAppSettings;
         }
@@ -45,7 +45,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             var start = startDate.ToLocalDateTime(DayStartShift.Zero);
             var end = (endDate + 1).ToLocalDateTime(TimeSpan.Zero);
 
-            var remote = office365CalenderService.GetRecentActivities(credentials, timeline, start, end);
+            var remote = office365CalendarService.GetRecentActivities(credentials, timeline, start, end);
 
             foreach (var r in remote.OrderBy(a => a.EndTime))
             {

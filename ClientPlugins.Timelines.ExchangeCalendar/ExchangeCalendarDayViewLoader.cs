@@ -17,21 +17,21 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
     {
         private readonly Finkit.ManicTime.Plugins.ITimelineEntityFactory timelineEntityFactory;
         private readonly Office365Credentials credentials;
-        private readonly Office365CalendarService office365CalenderService;
+        private readonly Office365CalendarService office365CalendarService;
         private readonly IPE passwordProtection;
         private readonly GlobalAppSettings globalAppSettings;
 
         public ExchangeCalendarDayViewLoader(
             Finkit.ManicTime.Plugins.ITimelineEntityFactory timelineEntityFactory,
             Office365Credentials credentials,
-            Office365CalendarService office365CalenderService,
+            Office365CalendarService office365CalendarService,
             IPE passwordProtection,
             GlobalAppSettings globalAppSettings
         )
         {
             this.timelineEntityFactory = timelineEntityFactory;
             this.credentials = credentials;
-            this.office365CalenderService = office365CalenderService;
+            this.office365CalendarService = office365CalendarService;
             this.passwordProtection = passwordProtection;
             this.globalAppSettings = globalAppSettings;
 
@@ -50,7 +50,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 {
                     foreach (var timeline in timelines)
                     {
-                        var remote = office365CalenderService.GetRecentActivities(credentials, timeline, fromDate, toDate);
+                        var remote = office365CalendarService.GetRecentActivities(credentials, timeline, fromDate, toDate);
 
                         var activities = remote.ToArray();
                         results[timeline] = new DayViewLoadResult(activities, new Folder[0], null);

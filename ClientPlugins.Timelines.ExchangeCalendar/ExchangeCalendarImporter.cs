@@ -19,7 +19,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             Func<Activity> getNewActivity,
             DateTime from,
             DateTime to,
-            Office365CalendarService office365CalenderService,
+            Office365CalendarService office365CalendarService,
                         Func<string, string> decryptPassword,
             TimeSpan dayStartShift)
         {
@@ -39,7 +39,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
             if (timeline.AccessToken != null)
             {
-                var calendarItems = office365CalenderService.GetCalendarItems(from, to, timeline).Result;
+                var calendarItems = office365CalendarService.GetCalendarItems(from, to, timeline).Result;
                 return ConvertItemsToActivities(getNewActivity, getNewGroup, calendarItems, from, to, dayStartShift);
             }
             throw new Exception("Legacy API support has been discontinued. Please update your settings.");

@@ -24,7 +24,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 		private readonly ITimelineEntityFactory _timelineEntityFactory;
 		private readonly Office365Authentication _authentication;
 		private readonly Office365Credentials _credentials;
-		private readonly Office365CalendarService _office365CalenderService;
+		private readonly Office365CalendarService _office365CalendarService;
 		private readonly IPE _passwordProtection;
 		private readonly GlobalAppSettings _globalAppSettings;
 		private bool _isViewLoaded;
@@ -34,13 +34,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 		private bool _isAuthSuccess;
 		private Exception _error;
 
-		public AddExchangeCalendarSourceTimelineViewModel(ITimelineFactory timelineFactory, ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365Authentication authentication, Office365CalendarService office365CalenderService, IPE passwordProtection, GlobalAppSettings globalAppSettings)
+		public AddExchangeCalendarSourceTimelineViewModel(ITimelineFactory timelineFactory, ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365Authentication authentication, Office365CalendarService office365CalendarService, IPE passwordProtection, GlobalAppSettings globalAppSettings)
 		{
 			_timelineFactory = timelineFactory;
 			_timelineEntityFactory = timelineEntityFactory;
 			_credentials = credentials;
 			_authentication = authentication;
-			_office365CalenderService = office365CalenderService;
+			_office365CalendarService = office365CalendarService;
 			_passwordProtection = passwordProtection;
 			_globalAppSettings = globalAppSettings;
 
@@ -149,7 +149,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 			try
 			{
 				await _authentication.RefreshTokenSilentlyAsync(!_isViewLoaded).ConfigureAwait(false);
-				await _office365CalenderService.GetCalendarItems(Clock.Now().Date, Clock.Now().Date, null);
+				await _office365CalendarService.GetCalendarItems(Clock.Now().Date, Clock.Now().Date, null);
 				IsAuthSuccess = true;
 			}
 			catch (Exception ex)
