@@ -251,7 +251,7 @@ namespace Plugins.CustomTitle
     internal static string? GetRuleField(string[] values, int index)
     {
       var val = values.ElementAtOrDefault(index)?.Trim();
-      return val == null || string.IsNullOrEmpty(val)
+      return string.IsNullOrEmpty(val)
         ? null
         : val;
     }
