@@ -129,7 +129,7 @@ public partial class DocumentSocketServer
         if (message is null)
         {
             var mappedProcessName = _mapProcessNames.GetValueOrDefault(processName.ToLower());
-            message = DocumentCacheByProcessName.GetValueOrDefault((mappedProcessName?.ToLower() ?? processName.ToLower()));
+            message = DocumentCacheByProcessName.GetValueOrDefault(mappedProcessName?.ToLower() ?? processName.ToLower());
         }
         return message;
     }
